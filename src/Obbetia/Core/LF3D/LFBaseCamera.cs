@@ -201,7 +201,7 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
     /// <param name="screenSize">屏幕尺寸</param>
     /// <param name="viewerPose">观察者位置</param>
     /// <param name="eyeDistance">闪烁距离</param>
-    public void CalculateProjectMatrix2(Camera camera, int index, Vector2 screenSize, Vector3 viewerPose, float eyeDistance)
+    public void CalculateProjectMatrix2(Camera camera, int index, Vector2 screenSize, Vector3 viewerPose, float eyeDistance = 0)
     {
         Vector3 viewer_pose = new Vector3(viewerPose.x, viewerPose.y, Mathf.Abs(viewerPose.z));
         float near = camera.nearClipPlane;

@@ -155,7 +155,7 @@ namespace Obbetia.Core.StereoCore
 
         protected float nearClipPlaneAdj = 0;
 
-        protected int _myProcessId;
+        protected int _myProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
         protected int displayCount = 0;
 
