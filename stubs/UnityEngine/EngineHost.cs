@@ -43,9 +43,10 @@ namespace UnityEngine
 
         /// <summary>
         /// Ends the current scene (every object is destroyed) and starts an empty one on a data folder:
-        /// the one given, else the one that OBBETIA_STUB_DATA names, else the default.
+        /// the one given, else the one that OBBETIA_STUB_DATA names, else the default. Out of play
+        /// mode (the editor), only [ExecuteInEditMode] behaviours get messages.
         /// </summary>
-        public static void Load(string dataFolder = null)
+        public static void Load(string dataFolder = null, bool playMode = true)
         {
             SynchronizationContext.SetSynchronizationContext(context);
             foreach (GameObject go in objects.ToList()) Destroy(go, true);
@@ -63,7 +64,7 @@ namespace UnityEngine
             SetNativeEnv("OBBETIA_STUB_GEN", (++generation).ToString());
             StandIn.Load();
             Directory.CreateDirectory(Application.persistentDataPath);
-            Application.isPlaying = true;
+            Application.isPlaying = playMode;
             Time.Reset();
         }
 
@@ -137,7 +138,7 @@ namespace UnityEngine
         public static List<(Vector3 from, Vector3 to, Color color)> DrawGizmos()
         {
             Gizmos.lines.Clear();
-            foreach (MonoBehaviour b in Live()) Send(b, "OnDrawGizmos");
+            foreach (MonoBehaviour b in All()) Send(b, "OnDrawGizmos");
             return Gizmos.lines.ToList();
         }
 
@@ -220,9 +221,11 @@ namespace UnityEngine
             pendingDestroy.Clear();
         }
 
+        private static IEnumerable<MonoBehaviour> All() =>
+            objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+
         private static List<MonoBehaviour> Live() =>
-            objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>()
-                .Where(b => b.awoken && !b.destroyed)
+            All().Where(b => b.awoken && !b.destroyed)
                 .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0)
                 .ThenBy(b => b.seq).ToList();
 

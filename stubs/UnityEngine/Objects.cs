@@ -84,9 +84,20 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>Creates the component; as the engine's serializer does, serialized arrays and strings start empty.</summary>
         private Component Attach(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(c) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType == typeof(string)) f.SetValue(c, "");
+                }
+            }
+
             c.gameObject = this;
             c.seq = EngineHost.nextSeq++;
             components.Add(c);
