@@ -26,8 +26,9 @@ namespace UnityEngine
         private static readonly ConcurrentQueue<(SendOrPostCallback, object)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         private static readonly FrameContext context = new FrameContext();
+        private static readonly string chosenData = Environment.GetEnvironmentVariable("OBBETIA_STUB_DATA");
         private static int generation;
-        private static bool quitRequested;
+        private static bool quitRequested, quit;
 
         /// <summary>The stand-in data folder that Load chose.</summary>
         public static string DataFolder { get; private set; }
@@ -54,8 +55,8 @@ namespace UnityEngine
             coroutines.Clear();
             pendingDestroy.Clear();
             posted.Clear();
-            quitRequested = false;
-            dataFolder ??= Environment.GetEnvironmentVariable("OBBETIA_STUB_DATA");
+            quitRequested = quit = false;
+            dataFolder ??= chosenData;
             DataFolder = Path.GetFullPath(string.IsNullOrEmpty(dataFolder) ? DefaultDataFolder : dataFolder);
             File.WriteAllText(NativeLogFile, "");
             SetNativeEnv("OBBETIA_STUB_DATA", DataFolder);
@@ -71,15 +72,16 @@ namespace UnityEngine
         /// <summary>What the native stand-ins have logged since Load.</summary>
         public static string NativeLog() => File.ReadAllText(NativeLogFile);
 
-        /// <summary>Runs frames; stops early once Application.Quit was handled.</summary>
+        /// <summary>Runs frames; Application.Quit takes effect at the end of a frame, and no frame runs after it.</summary>
         public static void Frame(int count = 1)
         {
             SynchronizationContext.SetSynchronizationContext(context);
-            for (int i = 0; i < count && !quitRequested; i++)
+            for (int i = 0; i < count && !quit; i++)
             {
                 DateTime start = DateTime.UtcNow;
                 Time.Advance();
                 Input.BeginFrame(Time.frameCount);
+                Graphics.drawn.Clear();
                 DestroyPending();
                 foreach (MonoBehaviour b in Live())
                 {
@@ -126,7 +128,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in Live().Where(b => b.isActiveAndEnabled)) Send(b, "OnApplicationQuit");
             foreach (GameObject go in objects.ToList()) Destroy(go, true);
-            quitRequested = true;
+            quit = true;
         }
 
         internal static void RequestQuit() => quitRequested = true;
@@ -141,6 +143,9 @@ namespace UnityEngine
             foreach (MonoBehaviour b in All()) Send(b, "OnDrawGizmos");
             return Gizmos.lines.ToList();
         }
+
+        /// <summary>The rectangles that Graphics.DrawTexture was given in the last frame.</summary>
+        public static IReadOnlyList<Rect> TextureDraws => Graphics.drawn;
 
         /// <summary>The labels that OnGUI drew in the last frame.</summary>
         public static IReadOnlyList<string> GuiLabels => GUI.labels;
@@ -324,12 +329,8 @@ namespace UnityEngine
         [DllImport("libc", EntryPoint = "setenv")]
         private static extern int setenv(string name, string value, int overwrite);
 
-        /// <summary>.NET's own environment does not reach native getenv, so libc's is set too.</summary>
-        private static void SetNativeEnv(string name, string value)
-        {
-            Environment.SetEnvironmentVariable(name, value);
-            setenv(name, value, 1);
-        }
+        /// <summary>.NET's own environment does not reach native getenv, so libc's is set.</summary>
+        private static void SetNativeEnv(string name, string value) => setenv(name, value, 1);
 
         /// <summary>Async continuations come back to the frame loop's thread, as in the engine.</summary>
         private sealed class FrameContext : SynchronizationContext

@@ -229,13 +229,15 @@ namespace UnityEngine
         public float GetFloat(string name) => properties.TryGetValue(name, out object v) ? (float)v : 0f;
     }
 
-    /// <summary>Draws nothing; blits and draws only change the active render target.</summary>
+    /// <summary>Draws nothing: blits change the active render target, and DrawTexture keeps its rectangles.</summary>
     public static class Graphics
     {
+        internal static readonly List<Rect> drawn = new List<Rect>();
+
         public static void SetRenderTarget(RenderTexture rt) => RenderTexture.active = rt;
         public static void Blit(Texture source, RenderTexture dest) => RenderTexture.active = dest;
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) => RenderTexture.active = dest;
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
+        public static void DrawTexture(Rect screenRect, Texture texture) => drawn.Add(screenRect);
     }
 
     public static class GL
