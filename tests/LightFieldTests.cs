@@ -48,7 +48,7 @@ public class LightFieldTests : SceneTest
         Assert.NotNull(MainCamera.GetComponent<LensCtrol>());
 
         t2b.enabled = false;
-        Assert.EndsWith("released", EngineHost.NativeLog().Trim());
+        Assert.Contains("] released", EngineHost.NativeLog());
         Assert.False(LeftEye.enabled);
         Assert.Null(LeftEye.targetTexture);
     }
