@@ -37,6 +37,7 @@ public static class Program
                     c.monoToStereoDuration = 0.3f;
                 });
                 Run(frames, () => CameraLines(ObbetiaProvider.ObbetiaCamera));
+                Console.WriteLine($"HasFocus: {ObbetiaProvider.ObbetiaCamera.HasFocus()}");
                 break;
             case "LF3DCamera":
                 Build<LF3DCamera>(c =>
@@ -129,7 +130,20 @@ public static class Program
         for (int i = 0; i < frames; i++)
         {
             EngineHost.Frame();
-            Console.WriteLine($"frame {Time.frameCount}: {report()}");
+            Console.WriteLine($"frame {Time.frameCount}: {Try(report)}");
+        }
+    }
+
+    /// <summary>What the SDK throws is printed in the report's place, as the engine logs it.</summary>
+    private static string Try(Func<string> report)
+    {
+        try
+        {
+            return report();
+        }
+        catch (Exception e)
+        {
+            return $"{e.GetType().Name}: {e.Message}";
         }
     }
 
@@ -140,7 +154,7 @@ public static class Program
         $"camera at {MainCamera.transform.localPosition:F3}, eyes at x {LeftEye.transform.localPosition.x:F4} and {RightEye.transform.localPosition.x:F4}";
 
     private static string CameraLines(ObbetiaCamera camera) =>
-        $"{camera.GetType().Name}, stereo {camera.EnableStereo}, focus {camera.HasFocus()}\n" +
+        $"{camera.GetType().Name}, stereo {(camera is ObbetiaCameraT2B t2b ? t2b.stereo : camera.EnableStereo)}\n" +
         $"  left  {Row(LeftEye.projectionMatrix)}  rect {LeftEye.rect} on {LeftEye.enabled}\n" +
         $"  right {Row(RightEye.projectionMatrix)}  rect {RightEye.rect} on {RightEye.enabled}\n" +
         $"  mono  {Row(MainCamera.projectionMatrix)}\n  " + EyeLine();
@@ -174,7 +188,8 @@ public static class Program
         stylus.StartVibration(5, 0.05f);
         stylus.StartVibration(15);
         Run(frames, () =>
-            $"stylus visible {stylus.IsVisible}, pose {stylus.TrackerPose.position:F4} {stylus.TrackerPose.rotation}, tip {stylus.TipPoint:F4}, hat {stylus.HatPoint:F4}, buttons {stylus.GetButton(0)} {stylus.GetButton(1)}\n" +
+            $"stylus visible {stylus.IsVisible}, buttons {stylus.GetButton(0)} {stylus.GetButton(1)}, " +
+            Try(() => $"pose {stylus.TrackerPose.position:F4} {stylus.TrackerPose.rotation}, tip {stylus.TipPoint:F4}, hat {stylus.HatPoint:F4}") + "\n" +
             $"  touch buttons {touch.GetButton(0)} {touch.GetButton(1)}, ray from {touch.WorldPose.position:F3} along {touch.WorldPose.rotation * Vector3.forward:F3}, average movement {touch.TouchAverageMovement}, between fingers {touch.TwoFingerMovement}\n" +
             $"  debugging {ObbetiaCamera.enableDebugging}, overlay {string.Join("", EngineHost.GuiLabels)}");
         UnityEngine.Object.Destroy(ObbetiaPlugin.Instance.gameObject);
