@@ -173,17 +173,29 @@ namespace UnityEngine
         [DllImport("user32.dll")] private static extern IntPtr GetActiveWindow();
         [DllImport("user32.dll")] private static extern bool GetWindowRect(IntPtr hWnd, out RECT rect);
 
-        private static RECT Window
+        private static RECT Window()
+        {
+            GetWindowRect(GetActiveWindow(), out RECT r);
+            return r;
+        }
+
+        public static int width
         {
             get
             {
-                GetWindowRect(GetActiveWindow(), out RECT r);
-                return r;
+                RECT r = Window();
+                return r.right - r.left;
             }
         }
 
-        public static int width => Window.right - Window.left;
-        public static int height => Window.bottom - Window.top;
+        public static int height
+        {
+            get
+            {
+                RECT r = Window();
+                return r.bottom - r.top;
+            }
+        }
     }
 
     public class Display

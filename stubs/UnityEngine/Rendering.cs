@@ -122,9 +122,6 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>RGBA pixels, rows from the top, once an image was loaded.</summary>
-        public byte[] pixels { get; private set; }
-
         /// <summary>Decodes a PNG or JPEG; the texture takes the image's size.</summary>
         public bool LoadImage(byte[] data)
         {
@@ -133,7 +130,6 @@ namespace UnityEngine
                 ImageResult image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
                 width = image.Width;
                 height = image.Height;
-                pixels = image.Data;
                 return true;
             }
             catch (Exception)
