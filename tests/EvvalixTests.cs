@@ -33,16 +33,23 @@ public class EvvalixTests : SceneTest
         Assert.Equal(new[] { "a:EventArgs", "b:EyeTrackingEventArgs" }, heard);
     }
 
+    private class Listener
+    {
+        public int Heard;
+
+        public void Hear(object sender, EventArgs e) => Heard++;
+    }
+
     [Fact]
     public void TheSameMethodOnAnotherObjectIsANewHandler()
     {
-        var other = new EvvalixTests();
-        EvvalixEventManager.Instance.AddListener("Ping", Hear);
+        var first = new Listener();
+        var other = new Listener();
+        EvvalixEventManager.Instance.AddListener("Ping", first.Hear);
         EvvalixEventManager.Instance.AddListener("Ping", other.Hear);
         "a".TriggerEvent("Ping");
 
-        Assert.Single(heard);
-        Assert.Single(other.heard);
+        Assert.Equal((1, 1), (first.Heard, other.Heard));
     }
 
     [Fact]

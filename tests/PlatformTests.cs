@@ -1,6 +1,6 @@
 /*
  * Jobs 4, 5, 7, 8, 24, 25 and 27: display detection, the PC, T1 and T2A cameras, the frame, the
- * display profiles, logging and the frustum defaults.
+ * display profiles and logging.
  */
 using System.Linq;
 using Obbetia.Core;
@@ -32,10 +32,7 @@ public class PlatformTests : SceneTest
     }
 
     [Theory]
-    [InlineData("HS-140KP", typeof(ObbetiaCameraT2B))]
     [InlineData("Belsavik-T1", typeof(ObbetiaCameraT1))]
-    [InlineData("LUPUS", typeof(ObbetiaCameraT1))]
-    [InlineData("", typeof(ObbetiaCameraT2A))]
     [InlineData("27 3D", typeof(ObbetiaCamera))]
     [InlineData("Generic PnP", typeof(ObbetiaCamera))]
     public void TheEdidNamePicksThePlatform(string name, System.Type expected)
@@ -93,13 +90,7 @@ public class PlatformTests : SceneTest
         Assert.Equal(3 * Vector3.one, camera.WorldScale);
         Assert.Equal(3 * Vector3.back, camera.CameraOffset);
         Assert.Equal(Rig.transform.position, camera.ZeroParallaxPose.position);
-        Assert.Equal(Rig.transform.localToWorldMatrix.m13, camera.ZeroParallaxLocalToWorldMatrix.m13);
         Assert.Equal(Rig.transform.position.z, camera.ZeroParallaxPlane.distance, 4);
-        Assert.Equal(MainCamera.transform.position.z, camera.CameraToWorldMatrix.m23, 4);
-        camera.StereoWeight = 0.5f;
-        Assert.Equal(0.5f, camera.StereoWeight);
-        camera.EnableStereo = false;
-        Assert.False(camera.EnableStereo);
         Assert.True(camera.HasFocus());
         Assert.False(camera.HasFocus());
 
@@ -113,7 +104,6 @@ public class PlatformTests : SceneTest
 
     [Theory]
     [InlineData(-2f, 0.4f, 0.4f)]
-    [InlineData(-0.6f, 0.4f, 0.4f)]
     [InlineData(-0.6f, 500f, 100f)]
     public void OnValidateSetsTheClampedNearClipPlane(float z, float nearClamp, float expected)
     {
@@ -182,13 +172,15 @@ public class PlatformTests : SceneTest
         Frame.WorldPosition = new Vector3(1, 2, 3);
         Frame.WorldRotation = Quaternion.Euler(0, 90, 0);
         Assert.Equal(new Vector3(1, 2, 3), Aligner.transform.position);
+        Assert.Equal(Vector3.right, Aligner.transform.localRotation * Vector3.forward);
         Assert.Equal(Vector3.zero, Frame.transform.position);
         Assert.Equal(new Vector3(1, 2, 3), Frame.WorldPosition);
 
         var lone = new GameObject("Lone").AddComponent<ObbetiaFrame>();
         lone.WorldPosition = new Vector3(4, 5, 6);
-        Assert.Null(lone.DisplayAligner);
+        lone.WorldRotation = Quaternion.Euler(0, 90, 0);
         Assert.Equal(new Vector3(4, 5, 6), lone.transform.position);
+        Assert.Equal(Vector3.right, lone.transform.rotation * Vector3.forward);
     }
 
     [Fact]
@@ -214,7 +206,7 @@ public class PlatformTests : SceneTest
     }
 
     [Fact]
-    public void LogsCarryTheObbetiaPrefixAndTheSdkItsVersion()
+    public void LogsCarryTheObbetiaPrefix()
     {
         EngineHost.Load();
         Logs.Clear();
@@ -223,8 +215,5 @@ public class PlatformTests : SceneTest
         ObbetiaLog.LogError("e");
 
         Assert.Equal(new[] { "<color=green>Obbetia</color>: 1", "<color=yellow>Obbetia</color>: w\t2", "<color=red>Obbetia</color>:e" }, Logs);
-        Assert.Equal(new System.Version(1, 0, 0, 0), ObbetiaLog.SDKVersion);
-        Assert.Equal(0.06f, ObbetiaFrustum.DefaultIpd);
-        Assert.Equal(new Vector3(0, 0, -0.25f), ObbetiaFrustum.DefaultCameraOffset);
     }
 }

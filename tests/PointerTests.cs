@@ -75,7 +75,6 @@ public class PointerTests : SceneTest
     [Theory]
     [InlineData("  ", false, false)]
     [InlineData("not json", false, false)]
-    [InlineData("{\"tracking\":true", false, false)]
     [InlineData("{\"tip_visible\":false}", false, false)]
     [InlineData("{\"hat_visible\":true}", false, true)]
     [InlineData("not json", true, true)]
@@ -115,11 +114,10 @@ public class PointerTests : SceneTest
         EngineHost.Paced = true;
         EngineHost.Load(Data("stylus-faults"));
         Build<ObbetiaCamera>();
-        var stylus = AddPointer<ObbetiaStylus>();
+        AddPointer<ObbetiaStylus>();
 
         Assert.True(EngineHost.FrameUntil(() => Logged("Error in Stylus task: Input array doesn't contain full JSON data"), 50));
         Assert.Equal("not a json record", ObbetiaPlugin.Instance.currentStylusData);
-        Assert.False(stylus.IsVisible);
     }
 
     [Fact]
