@@ -53,6 +53,19 @@ public class PlatformTests : SceneTest
     }
 
     [Fact]
+    public void AnObbetiaMonitorOffTheDesktopIsExtendedAndDetectedAgain()
+    {
+        ObbetiaCamera.enableDebugging = true;
+        Assert.IsType<ObbetiaCameraT1>(Start(Data("t1-off")));
+
+        var passes = Logs.Where(l => l.Contains("= LUPUS") || l.Contains("force activate") || l.Contains("Extend"))
+            .Select(l => l.Contains("LUPUS") ? "available " + l.Contains("IsAvailable = True") : l.Split(": ").Last());
+        Assert.Equal(new[] { "available False", "force activate Obbetia screen 1targetObbetiaIdx = 3",
+            "[WindowsDisplayAPI] ApplyTopology Extend", "available True" }, passes);
+        Assert.Contains("MoveWindow: window at 1920,0 size 3840x2160", EngineHost.NativeLog());
+    }
+
+    [Fact]
     public void PcProjectionFollowsTheDisplayMetricsAndFovScaleFactor()
     {
         ObbetiaCamera camera = Start(null);

@@ -18,6 +18,7 @@ namespace UnityEngine
         {
             public int Number, X, Y, Width, Height;
             public string Name;
+            public bool Off;
         }
 
         internal static readonly List<Monitor> Monitors = new List<Monitor>();
@@ -42,6 +43,7 @@ namespace UnityEngine
             foreach (string[] w in Lines("desktop.txt"))
             {
                 if (w[0] == "platform") Platform = Enum.Parse<RuntimePlatform>(w[1]);
+                if (w[0] == "off") foreach (Monitor m in Monitors.Where(m => m.Number == int.Parse(w[1]))) m.Off = true;
                 if (w[0] != "monitor") continue;
                 Monitors.Add(new Monitor
                 {
