@@ -57,11 +57,12 @@ namespace UnityEngine
             return output;
         }
 
-        internal static string F(float v, string format) =>
-            v.ToString(format ?? "F2", CultureInfo.InvariantCulture);
+        /// <summary>One component as the engine prints it: two places unless a format is given.</summary>
+        internal static string F(float v, string format, IFormatProvider provider) =>
+            v.ToString(format ?? "F2", provider ?? CultureInfo.InvariantCulture);
     }
 
-    public struct Vector2
+    public struct Vector2 : IFormattable
     {
         public float x, y;
 
@@ -73,19 +74,17 @@ namespace UnityEngine
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => a * d;
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 
-        public override bool Equals(object o) => o is Vector2 v && v == this;
+        public override bool Equals(object o) => o is Vector2 v && v.x == x && v.y == y;
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => ToString(null);
-        public string ToString(string format) => $"({Mathf.F(x, format)}, {Mathf.F(y, format)})";
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format, IFormatProvider formatProvider) =>
+            $"({Mathf.F(x, format, formatProvider)}, {Mathf.F(y, format, formatProvider)})";
     }
 
     public struct Vector2Int
@@ -100,7 +99,7 @@ namespace UnityEngine
         public override string ToString() => $"({x}, {y})";
     }
 
-    public struct Vector3
+    public struct Vector3 : IFormattable
     {
         public float x, y, z;
 
@@ -145,9 +144,10 @@ namespace UnityEngine
 
         public override bool Equals(object o) => o is Vector3 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => ToString(null);
-        public string ToString(string format) =>
-            $"({Mathf.F(x, format)}, {Mathf.F(y, format)}, {Mathf.F(z, format)})";
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider formatProvider) =>
+            $"({Mathf.F(x, format, formatProvider)}, {Mathf.F(y, format, formatProvider)}, {Mathf.F(z, format, formatProvider)})";
     }
 
     public struct Vector4
@@ -159,7 +159,7 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
     }
 
-    public struct Quaternion
+    public struct Quaternion : IFormattable
     {
         public float x, y, z, w;
 
@@ -219,8 +219,14 @@ namespace UnityEngine
             return v + q.w * t + Vector3.Cross(u, t);
         }
 
-        public override string ToString() =>
-            $"({Mathf.F(x, "F5")}, {Mathf.F(y, "F5")}, {Mathf.F(z, "F5")}, {Mathf.F(w, "F5")})";
+        public override string ToString() => ToString(null, null);
+
+        /// <summary>Five places unless a format is given.</summary>
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            format ??= "F5";
+            return $"({Mathf.F(x, format, formatProvider)}, {Mathf.F(y, format, formatProvider)}, {Mathf.F(z, format, formatProvider)}, {Mathf.F(w, format, formatProvider)})";
+        }
     }
 
     public struct Matrix4x4
@@ -395,14 +401,6 @@ namespace UnityEngine
                 return m;
             }
         }
-
-        public override string ToString()
-        {
-            var s = "";
-            for (int r = 0; r < 4; r++)
-                s += $"{Mathf.F(this[r, 0], "F5")}\t{Mathf.F(this[r, 1], "F5")}\t{Mathf.F(this[r, 2], "F5")}\t{Mathf.F(this[r, 3], "F5")}\n";
-            return s;
-        }
     }
 
     public struct Plane
@@ -473,7 +471,6 @@ namespace UnityEngine
         public static Color green => new Color(0, 1, 0);
         public static Color yellow => new Color(1, 0.92f, 0.016f);
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Color32
