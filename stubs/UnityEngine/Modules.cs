@@ -11,7 +11,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class AndroidJavaObject
     {
@@ -55,9 +55,7 @@ namespace UnityEngine
 
     public class AndroidJavaProxy
     {
-        public readonly string javaInterface;
-
-        public AndroidJavaProxy(string javaInterface) => this.javaInterface = javaInterface;
+        public AndroidJavaProxy(string javaInterface) { }
 
         /// <summary>The Java side calls the proxy's C# method of that name.</summary>
         public virtual AndroidJavaObject Invoke(string methodName, object[] args)
@@ -74,7 +72,7 @@ namespace UnityEngine.UI
     public class RawImage : MonoBehaviour
     {
         public Texture texture { get; set; }
-        public Color color { get; set; } = Color.white;
+        public Color color { set { } }
 
         /// <summary>Sizes the image's RectTransform to its texture.</summary>
         public void SetNativeSize()
@@ -85,18 +83,18 @@ namespace UnityEngine.UI
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
+        public RenderMode renderMode { set { } }
     }
 
     public class CanvasScaler : MonoBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         public enum ScreenMatchMode { MatchWidthOrHeight }
 
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; }
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
+        public ScaleMode uiScaleMode { set { } }
+        public Vector2 referenceResolution { set { } }
+        public ScreenMatchMode screenMatchMode { set { } }
+        public float matchWidthOrHeight { set { } }
     }
 }
 

@@ -57,7 +57,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, LinuxPlayer, Android }
+    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, Android }
 
     public static class Application
     {
@@ -123,7 +123,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -159,9 +158,9 @@ namespace UnityEngine
             var now = recording.Where(w => int.Parse(w[0]) == frame).ToList();
             foreach (string[] w in now.Where(w => w[1] == "mouse")) mousePosition = new Vector3(float.Parse(w[2]), float.Parse(w[3]), 0);
             foreach (string[] w in now.Where(w => w[1] == "key")) held.Add(Enum.Parse<KeyCode>(w[2]));
-            touches = now.Where(w => w[1] == "touch").Select((w, i) => new Touch
+            touches = now.Where(w => w[1] == "touch").Select(w => new Touch
             {
-                fingerId = i, position = new Vector2(float.Parse(w[2]), float.Parse(w[3])), phase = Enum.Parse<TouchPhase>(w[4])
+                position = new Vector2(float.Parse(w[2]), float.Parse(w[3])), phase = Enum.Parse<TouchPhase>(w[4])
             }).ToArray();
         }
     }
@@ -207,22 +206,16 @@ namespace UnityEngine
         internal Display(int width, int height)
         {
             systemWidth = renderingWidth = width;
-            systemHeight = renderingHeight = height;
+            systemHeight = height;
         }
 
         public int systemWidth { get; }
         public int systemHeight { get; }
         public int renderingWidth { get; private set; }
-        public int renderingHeight { get; private set; }
-        public bool active { get; private set; }
 
-        public void Activate() => active = true;
+        public void Activate() { }
 
-        public void SetRenderingResolution(int w, int h)
-        {
-            renderingWidth = w;
-            renderingHeight = h;
-        }
+        public void SetRenderingResolution(int w, int h) => renderingWidth = w;
     }
 
     public static class Cursor
@@ -230,16 +223,16 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
     }
 
-    public enum TextAnchor { UpperLeft, MiddleCenter }
+    public enum TextAnchor { MiddleCenter }
 
     public class GUIStyle
     {
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { }
         public static GUIStyle none => new GUIStyle();
-        public int fontSize { get; set; }
-        public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
+        public int fontSize { set { } }
+        public TextAnchor alignment { set { } }
+        public bool wordWrap { set { } }
     }
 
     public static class GUI

@@ -14,7 +14,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Depth = 3 }
 
     public sealed class Camera : Behaviour
     {
@@ -28,7 +28,7 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags { set { } }
         public bool allowHDR { get; set; } = true;
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
@@ -69,7 +69,6 @@ namespace UnityEngine
             farClipPlane = other.farClipPlane;
             rect = other.rect;
             cullingMask = other.cullingMask;
-            clearFlags = other.clearFlags;
             allowHDR = other.allowHDR;
             targetTexture = other.targetTexture;
             targetDisplay = other.targetDisplay;
@@ -93,7 +92,7 @@ namespace UnityEngine
         public void Render() => renderCount++;
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
     public enum RenderTextureFormat { ARGB32, Depth, Default, DefaultHDR }
 
@@ -104,7 +103,7 @@ namespace UnityEngine
 
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { set { } }
 
         /// <summary>A handle that stays the same for the texture's life.</summary>
         public IntPtr GetNativeTexturePtr() => handle;
@@ -151,7 +150,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             this.colorFormat = colorFormat;
-            this.depthBufferBits = depthBufferBits;
             graphicsFormat = RenderTexture.FormatOf(colorFormat);
         }
 
@@ -159,7 +157,7 @@ namespace UnityEngine
         public int height { get; set; }
         public RenderTextureFormat colorFormat { get; set; }
         public GraphicsFormat graphicsFormat { get; set; }
-        public int depthBufferBits { get; set; }
+        public int depthBufferBits { set { } }
     }
 
     public class RenderTexture : Texture
@@ -175,18 +173,16 @@ namespace UnityEngine
         {
             width = desc.width;
             height = desc.height;
-            depth = desc.depthBufferBits;
             format = desc.colorFormat;
             graphicsFormat = desc.graphicsFormat;
         }
 
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
         public RenderTextureFormat format { get; }
         public GraphicsFormat graphicsFormat { get; set; }
-        public bool useDynamicScale { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
-        public bool useMipMap { get; set; }
+        public bool useDynamicScale { set { } }
+        public bool autoGenerateMips { set { } }
+        public bool useMipMap { set { } }
         public RenderBuffer colorBuffer => new RenderBuffer { texture = this };
         public RenderBuffer depthBuffer => new RenderBuffer { texture = this };
 
@@ -283,7 +279,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Null, Direct3D11, OpenGLCore, Vulkan }
+    public enum GraphicsDeviceType { Null, Direct3D11 }
 }
 
 namespace UnityEngine.Experimental.Rendering
@@ -295,5 +291,5 @@ namespace UnityEngine.Experimental.Rendering
         R32G32B32A32_UInt, R32G32B32_SInt, R16G16B16A16_SFloat, R32G32B32A32_SFloat
     }
 
-    public enum TextureCreationFlags { None, MipChain }
+    public enum TextureCreationFlags { MipChain }
 }
