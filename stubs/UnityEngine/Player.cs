@@ -117,7 +117,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended }
 
     public enum KeyCode { None, D, LeftShift, LeftAlt }
 
