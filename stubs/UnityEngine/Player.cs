@@ -43,7 +43,7 @@ namespace UnityEngine
             foreach (string[] w in Lines("desktop.txt"))
             {
                 if (w[0] == "platform") Platform = Enum.Parse<RuntimePlatform>(w[1]);
-                if (w[0] == "off") foreach (Monitor m in Monitors.Where(m => m.Number == int.Parse(w[1]))) m.Off = true;
+                if (w[0] == "off") foreach (Monitor m in Monitors.Where(listed => listed.Number == int.Parse(w[1]))) m.Off = true;
                 if (w[0] != "monitor") continue;
                 Monitors.Add(new Monitor
                 {
