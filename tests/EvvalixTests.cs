@@ -4,7 +4,9 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Evvalix;
 using UnityEngine;
 using Xunit;
@@ -64,9 +66,11 @@ public class EvvalixTests : SceneTest
         EngineHost.Frame();
         Assert.True(duplicate == null);
         Assert.Same(placed, PixController.Instance);
+        Assert.DoesNotContain("stopped", EngineHost.NativeLog());
 
         UnityEngine.Object.Destroy(placed.gameObject);
         EngineHost.Frame();
+        Assert.Contains("stopped", EngineHost.NativeLog());
         PixController created = PixController.Instance;
         Assert.True(created != null && created != placed);
     }
@@ -117,17 +121,34 @@ public class EvvalixTests : SceneTest
         Assert.Equal(selfCheck, pix.isDevRunning);
     }
 
-    [Fact]
-    public void SelfCheckRestartsTenTimesThenStopsWhenTheFrameCountKeepsItsParity()
+    /// <summary>Runs frames off the test's thread, so a frame that never ends fails the test instead of hanging it.</summary>
+    private static bool Ends(Action frames) => Task.Run(frames).Wait(TimeSpan.FromSeconds(30));
+
+    [Theory]
+    [InlineData("start 0")]
+    [InlineData("start 1000")]
+    public void SelfCheckRestartsTenTimesThenStopsWhenTheFrameCountKeepsItsParity(string start)
     {
-        EngineHost.Load(Data("stuck"));
+        EngineHost.Load(TempData(("eye.txt", File.ReadAllText(Data("stuck/eye.txt")).Replace("start 0", start))));
         PixController pix = PixController.Instance;
         EngineHost.Frame();
         pix.DeviceStart();
-        EngineHost.FrameUntil(() => Logged("Time out"), 200);
+        Assert.True(Ends(() => EngineHost.FrameUntil(() => Logged("Time out"), 200)));
 
         Assert.False(pix.isDevRunning);
         Assert.Equal(10, Count(EngineHost.NativeLog(), "] paused"));
         Assert.EndsWith("stopped", EngineHost.NativeLog().Trim());
+    }
+
+    [Fact]
+    public void SelfCheckWaitsFrameByFrameForAUnitThatSendsNoFrames()
+    {
+        EngineHost.Load(TempData(("eye.txt", "start 0\n")));
+        PixController pix = PixController.Instance;
+        EngineHost.Frame();
+        pix.DeviceStart();
+
+        Assert.True(Ends(() => EngineHost.Frame(3)));
+        Assert.False(pix.isDevRunning);
     }
 }

@@ -63,8 +63,11 @@ namespace Evvalix
         protected virtual void OnDestroy()
         {
             // Clearing the cache makes the next Instance access search for the component, or
-            // create it, again.
-            instance = null;
+            // create it, again. A destroyed duplicate leaves the cached instance in place.
+            if (instance == this)
+            {
+                instance = null;
+            }
         }
     }
 }

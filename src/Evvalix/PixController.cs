@@ -46,7 +46,11 @@ namespace Evvalix
 
         protected override void OnDestroy()
         {
-            DeviceStop();
+            // A duplicate destroyed in Awake leaves the surviving controller's device running.
+            if (Instance == this)
+            {
+                DeviceStop();
+            }
             base.OnDestroy();
         }
 
@@ -99,6 +103,7 @@ namespace Evvalix
                     {
                         if (ret == lastFrameType)
                         {
+                            yield return new WaitForEndOfFrame();
                             continue;
                         }
 
@@ -131,15 +136,15 @@ namespace Evvalix
                 {
                     startRet = PixDeviceTool.PixDeviceStart();
 
-                    // Codes 1 and 2 end this restart with a log, 0 or above 1000 end it as
-                    // started, and 3 waits 100 ms before trying again. In every case the outer
-                    // loop then samples again.
-                    if (startRet == 1 || startRet == 2)
+                    // Code 3 waits 100 ms before trying again, the other failure codes (1 to 999,
+                    // as in DeviceStart) end this restart with a log, and any other code ends it
+                    // as started. In every case the outer loop then samples again.
+                    if (startRet > 0 && startRet < 1000 && startRet != 3)
                     {
                         Debug.LogFormat("[EvvalixDev] 设备启动失败-可能是没有连接设备 code：{0}", startRet);
                         break;
                     }
-                    if (startRet > 1000 || startRet == 0)
+                    if (startRet >= 1000 || startRet <= 0)
                     {
                         break;
                     }

@@ -2,8 +2,8 @@
  * Stand-in for the eye-tracking unit library EvvalixOnlyEye: no unit is
  * driven; PixGetEyeInfo plays back the frames recorded in eye.txt:
  *
- *   start <code>    what PixDeviceStart returns (0 = unit attached,
- *                   1..999 = no unit); default 0
+ *   start <code>    what PixDeviceStart returns (1..999 = no unit, any
+ *                   other code = unit attached); default 0
  *   frame <l2x> <l2y> <r2x> <r2y> <l3x> <l3y> <l3z> <r3x> <r3y> <r3z>
  *         <count> <timestamp> <hour> <min> <sec>      (any number of lines)
  */
@@ -97,7 +97,7 @@ int PixDeviceStart(void)
     pthread_mutex_lock(&lock);
     reset_if_changed();
     int code = start_code;
-    if (code == 0 || code > 1000) {
+    if (code <= 0 || code >= 1000) {
         state = STARTED;
         next_type = 1;
         stub_log(LIB, "started, code %d", code);
