@@ -202,14 +202,14 @@ public class PointerTests : SceneTest
 
         EngineHost.Frame(2);
         Assert.True(touch.GetButton(1) && !touch.GetButton(0));
-        Assert.Equal(new Vector2(150, 100), touch.TouchAverageMovement);
+        Assert.Equal(Vector2.zero, touch.TouchAverageMovement);
         EngineHost.Frame();
         Assert.Equal(new Vector2(5, 10), touch.TouchAverageMovement);
         Assert.Equal(new Vector2(-90, -20), touch.TwoFingerMovement);
 
         EngineHost.Frame(3);
         Assert.Equal(new[] { "press 0", "release 0", "press 1", "release 1" }, buttons);
-        Assert.Equal(new Vector2(-90, -20), touch.TwoFingerMovement);
+        Assert.Equal(Vector2.zero, touch.TwoFingerMovement);
     }
 
     private class Recorder : ObbetiaPointerVisualization

@@ -117,9 +117,8 @@ namespace Obbetia.Core.ObbetiaInput
         Vector2 _lastPosition;
 
         /// <summary>
-        /// Finger positions from the last two-finger frame. They are not reset when fingers lift,
-        /// so the first frame of a new two-finger gesture measures movement from where the previous
-        /// gesture ended.
+        /// Finger positions from the last two-finger frame. The first frame of a new two-finger
+        /// gesture starts them where its fingers are, so it reports no movement.
         /// </summary>
         Vector2 _finger1LastPosition, _finger2LastPosition;
         Vector2 _twoFingerAverageAverageMovement = new Vector2();
@@ -148,6 +147,12 @@ namespace Obbetia.Core.ObbetiaInput
                 var finger1Pos = GetCurrentPointerPosition(0);
                 var finger2Pos = GetCurrentPointerPosition(1);
 
+                if (_buttonState[1].BecamePressed)
+                {
+                    _finger1LastPosition = finger1Pos;
+                    _finger2LastPosition = finger2Pos;
+                }
+
                 var finger1Delta = finger1Pos - _finger1LastPosition;
                 var finger2Delta = finger2Pos - _finger2LastPosition;
                 // Example: finger 1 moves from (100,100) to (110,100) and finger 2 from (200,100)
@@ -164,8 +169,9 @@ namespace Obbetia.Core.ObbetiaInput
             }
             else
             {
-                // With no touches or more than two, both two-finger values keep what they were
-                // last set to.
+                // With no touches or more than two, both two-finger values are cleared as well.
+                _twoFingerAverageAverageMovement = Vector2.zero;
+                betweenFingersMovement = Vector2.zero;
                 _lastPosition = Vector3.zero;
             }
         }
