@@ -13,6 +13,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.MemoryMappedFiles;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -66,8 +67,8 @@ namespace Obbetia.Core.Utility
         private Stopwatch stopwatch = new Stopwatch();
         private IntPtr dataPtr = IntPtr.Zero;
         /// <summary>
-        /// StylusTaskFunction fills both queues and FixedUpdate drains them, keeping one entry and
-        /// clearing the rest.
+        /// StylusTaskFunction fills both queues and FixedUpdate drains them, keeping the newest entry
+        /// and clearing the rest.
         /// </summary>
         private Queue<string> m_DataQueue = new Queue<string>();
         private Queue<byte[]> m_ButtonQueue = new Queue<byte[]>();
@@ -201,7 +202,7 @@ namespace Obbetia.Core.Utility
             if (cts != null)
             {
                 // Cancelling first wakes the loop's delay at once; the code then waits at most one
-                // second and disposes the source.
+                // second, disposes the source, frees the buffer and closes the shared memory.
                 cts.Cancel();
 
                 // 关闭可能会引发一些异常，这些应该被捕获并处理
@@ -209,8 +210,8 @@ namespace Obbetia.Core.Utility
                 {
                     // 等待任务完成，确保资源的正确清理。
                     // 可以选择设置一个超时避免应用程序卡死
-                    if (stylusDataTask != null)
-                        Task.WaitAny(new Task[] { stylusDataTask }, TimeSpan.FromSeconds(1));
+                    if (stylusDataTask != null && Task.WaitAny(new Task[] { stylusDataTask }, TimeSpan.FromSeconds(1)) == -1)
+                        throw new TimeoutException();
                 }
                 catch (TimeoutException)
                 {
@@ -219,6 +220,9 @@ namespace Obbetia.Core.Utility
                 finally
                 {
                     cts.Dispose();
+                    Marshal.FreeHGlobal(dataPtr);
+                    dataPtr = IntPtr.Zero;
+                    deinit_share_memory();
                 }
             }
         }
@@ -227,14 +231,14 @@ namespace Obbetia.Core.Utility
         {
             if (m_DataQueue.Count > 0)
             {
-                // Dequeue returns the oldest queued entry and the clear drops any newer ones, so
-                // at most one JSON string and one sensor record apply per fixed step.
-                currentStylusData = m_DataQueue.Dequeue();
+                // The newest queued entry applies and the clear drops the older ones, so at most
+                // one JSON string and one sensor record apply per fixed step.
+                currentStylusData = m_DataQueue.Last();
                 m_DataQueue.Clear();
             }
             if (m_ButtonQueue.Count > 0)
             {
-                byte[] tbuttonData = m_ButtonQueue.Dequeue();
+                byte[] tbuttonData = m_ButtonQueue.Last();
                 _stylusSensorStruct = ParseByteArray(tbuttonData);
                 m_ButtonQueue.Clear();
             }
