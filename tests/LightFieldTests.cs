@@ -305,24 +305,24 @@ public class LightFieldTests : SceneTest
     }
 
     [Theory]
-    [InlineData("WindowsPlayer")]
-    [InlineData("Android")]
-    public void FaceTrackingReportsTheFaceAndSendsTheLastValidOneForZeroDepth(string platform)
+    [InlineData("WindowsPlayer", 0.1f)]
+    [InlineData("Android", -0.1f)]
+    public void FaceTrackingReportsTheFaceAndSendsTheLastValidOneForZeroDepth(string platform, float x)
     {
         EngineHost.Paced = true;
-        EngineHost.Load(FaceData("0.1 0 0.6 1 0 1 5\n0 0 0 3 4 1\n", $"platform {platform}\nmonitor 1 0 0 1920 1080 X\n"));
+        EngineHost.Load(FaceData($"{x} 0 0.6 1 0 1 5\n0 0 0 3 4 1\n", $"platform {platform}\nmonitor 1 0 0 1920 1080 X\n"));
         var tracker = new GameObject("Viewer").AddComponent<EyeTrackerManager>();
 
-        Assert.True(EngineHost.FrameUntil(() => tracker.FacePosition().x == 0.1f, 100));
+        Assert.True(EngineHost.FrameUntil(() => tracker.FacePosition().x == x, 100));
         EngineHost.Frame();
-        Assert.Equal(Mathf.Atan2(0.1f, 0.6f) * Mathf.Rad2Deg, tracker.ViewerCurrentPosition().x, 3);
+        Assert.Equal(Mathf.Atan2(x, 0.6f) * Mathf.Rad2Deg, tracker.ViewerCurrentPosition().x, 3);
         Assert.Equal(1, tracker.Z_L());
         Assert.True(EngineHost.FrameUntil(() => tracker.FacePosition().z == 0, 100));
         EngineHost.Frame();
-        Assert.Equal(new Vector3(0.1f, 0, 0.6f), tracker.LastFacePosition());
+        Assert.Equal(new Vector3(x, 0, 0.6f), tracker.LastFacePosition());
         Assert.Equal(3, tracker.Z_L());
         Assert.Equal(4, tracker.Z_R());
-        Assert.Contains("UpdateEyeInfo: x=0.1 y=0 z=0.6 enabled=1 z_l=1 z_r=4", EngineHost.NativeLog());
+        Assert.Contains($"UpdateEyeInfo: x={x} y=0 z=0.6 enabled=1 z_l=1 z_r=4", EngineHost.NativeLog());
     }
 
     [Fact]
