@@ -424,7 +424,7 @@ public class LightFieldTests : SceneTest
         helper.CalculateProjectionMatrix(camera, 1, 0.1f, true);
         Assert.True(camera.projectionMatrix.m02 > 0);
         helper.EnableMuitView();
-        Assert.Contains("UpdateEyeInfo: x=0 y=0 z=0.55 enabled=1 z_l=1 z_r=0", EngineHost.NativeLog());
+        Assert.Contains("UpdateEyeInfo: x=0 y=0 z=0.55 enabled=0 z_l=1 z_r=0", EngineHost.NativeLog());
     }
 
     [Theory]

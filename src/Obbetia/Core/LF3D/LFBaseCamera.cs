@@ -98,7 +98,7 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
 
     public void EnableMuitView()
     {
-        LF3DRender.UpdateEyePosition(0.0f, 0.0f, 0.0f, false, 1.0f, 0.0f);
+        LF3DRender.UpdateEyePosition(0.0f, 0.0f, 0.55f, false, 1.0f, 0.0f);
     }
 
     public static Matrix4x4 PerspectiveOffCenter(float left, float right, float bottom, float top, float near, float far)
