@@ -187,6 +187,22 @@ public class LightFieldTests : SceneTest
     }
 
     [Fact]
+    public void LRDepth3DCameraBlursAt720PixelsWithTheLargestBlurSize()
+    {
+        EngineHost.Load(TempData(("desktop.txt", Desktop("monitor 1 0 0 1280 720 X"))));
+        Build<LRDepth3DCamera>(c =>
+        {
+            Set(c, "stereoCamera", LeftEye);
+            Set(c, "depthMat", new Material());
+            Set(c, "blurMat", new Material());
+            c.blurSize = 4;
+        });
+        EngineHost.Frame(3);
+
+        Assert.Equal(3, Count(EngineHost.NativeLog(), "render event"));
+    }
+
+    [Fact]
     public void UrpLF3DCamera2SpreadsItsEyesInStereoAndClosesThemWhenStereoIsOff()
     {
         EngineHost.Load();

@@ -200,6 +200,8 @@ namespace UnityEngine
 
         public static RenderTexture GetTemporary(RenderTextureDescriptor desc)
         {
+            if (desc.width <= 0 || desc.height <= 0)
+                throw new ArgumentException("RenderTextureDesc width and height must be greater than zero.", nameof(desc));
             var rt = new RenderTexture(desc);
             rt.Create();
             return rt;
