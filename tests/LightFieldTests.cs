@@ -375,9 +375,11 @@ public class LightFieldTests : SceneTest
         Set(ahead, "trackerManager", tracker);
 
         // The follower's focus is the target's distance from the root, 10; the other's is foucsLenth, 5.
+        // A face level with the tracker is the vertical offset, 15 degrees, off the display's centre.
         float tan = Mathf.Tan(Mathf.Atan2(0.05f, 0.55f));
         Assert.True(EngineHost.FrameUntil(() => Math.Abs(follower.transform.localPosition.x - tan * 10) < 1e-3f, 200));
         Assert.Equal(tan * 5, ahead.transform.localPosition.x, 2);
+        Assert.Equal(Mathf.Tan(15 * Mathf.Deg2Rad) * 5, ahead.transform.localPosition.y, 2);
         Assert.True((follower.transform.forward - (target.position - follower.transform.position).normalized).magnitude < 1e-3f);
         Assert.True((ahead.transform.forward - (new Vector3(0, 0, 5) - ahead.transform.position).normalized).magnitude < 1e-3f);
     }

@@ -44,7 +44,7 @@ namespace Obbetia.Core.LF3D
 
             //偏移范围
             float setYawAngle = Mathf.Clamp(yawAngle, -MaxHorizontalAngle, MaxHorizontalAngle);
-            float setPitchAngle = Mathf.Clamp(pitchAngle, -MaxVerticalAngle + verticalAngleOffset, MaxVerticalAngle - verticalAngleOffset);
+            float setPitchAngle = Mathf.Clamp(pitchAngle, -MaxVerticalAngle, MaxVerticalAngle);
 
             //偏移位置
             float setX = Mathf.Tan(Mathf.Deg2Rad * setYawAngle) * foucs;
