@@ -62,7 +62,7 @@ namespace Obbetia.Core.LF3D
             }
             else
             {
-                transform.LookAt(root.TransformPoint(new Vector3(root.localPosition.x, root.localPosition.y, root.localPosition.z + foucsLenth)));
+                transform.LookAt(root.TransformPoint(new Vector3(0, 0, foucsLenth)));
             }
         }
     }
