@@ -107,7 +107,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private readonly string url;
 
@@ -132,5 +132,8 @@ namespace UnityEngine.Networking
 
             return new UnityWebRequestAsyncOperation();
         }
+
+        /// <summary>Releases the request and its download handler's data.</summary>
+        public void Dispose() => downloadHandler.data = null;
     }
 }

@@ -70,7 +70,7 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
         //这里使用URL是因为Unity引擎获得URL之后，会出现一个不同平台的文件地址的读取接口
         string url = new Uri(filePath).AbsoluteUri;
 
-        UnityWebRequest www = UnityWebRequest.Get(url);
+        using UnityWebRequest www = UnityWebRequest.Get(url);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
         {
