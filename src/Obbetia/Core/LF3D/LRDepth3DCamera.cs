@@ -210,6 +210,7 @@ namespace Obbetia.Core.LF3D
             RenderTexture.active = Compensation;
             var dstTex = Compensation;
             Graphics.Blit(texture, dstTex);
+            Destroy(texture);
         }
 
 
