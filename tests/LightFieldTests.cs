@@ -215,10 +215,12 @@ public class LightFieldTests : SceneTest
         Assert.Equal(-0.45f, LeftEye.transform.localPosition.x, 4);
         Assert.Equal(0.45f, RightEye.transform.localPosition.x, 4);
         Assert.Contains("1920x540", EngineHost.NativeLog());
+        Vector3 at = MainCamera.transform.localPosition;
 
         urp.stereo = false;
         EngineHost.Frame();
         Assert.Equal(0f, LeftEye.transform.localPosition.x, 4);
+        Assert.Equal(at, MainCamera.transform.localPosition);
     }
 
     [Fact]

@@ -358,9 +358,9 @@ namespace Obbetia.Core.LF3D
                 interocularDistance = 0;
             }
 
-            if (!enableMotion && stereo)
+            if (!enableMotion)
             {
-                interocularDistance = 0.06f;
+                interocularDistance = stereo ? 0.06f : 0;
                 return;
             }
 
