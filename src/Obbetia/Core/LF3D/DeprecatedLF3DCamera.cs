@@ -489,7 +489,7 @@ namespace Obbetia.Core.LF3D
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_UInt:
                     Config = 3;
                     break;
-                case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32_SInt:
+                case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SInt:
                     Config = 4;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat:

@@ -381,7 +381,7 @@ namespace Obbetia.Core.LF3D
                 case GraphicsFormat.R32G32B32A32_UInt:
                     format = 3;
                     break;
-                case GraphicsFormat.R32G32B32_SInt:
+                case GraphicsFormat.R32G32B32A32_SInt:
                     format = 4;
                     break;
 

@@ -207,7 +207,7 @@ public class LF3DDisplay : LFBaseCamera
             case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_UInt:
                 color_format = 3;
                 break;
-            case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32_SInt:
+            case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SInt:
                 color_format = 4;
                 break;
             case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat:

@@ -475,7 +475,7 @@ namespace Obbetia.Core.LF3D
                     valueId = 3;
                     break;
                 }
-                case GraphicsFormat.R32G32B32_SInt:
+                case GraphicsFormat.R32G32B32A32_SInt:
                 {
                     valueId = 4;
                     break;
