@@ -69,7 +69,7 @@ namespace Obbetia.Core.LF3D
 		public float zoomTime = 0.5f;
         [Tooltip("视差图的颜色格式")]
         [SerializeField]
-        private UnityEngine.Experimental.Rendering.GraphicsFormat graphicsFormat = UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SNorm;
+        private UnityEngine.Experimental.Rendering.GraphicsFormat graphicsFormat = UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm;
         [Header("MultiView Texture")]
         [Tooltip("视差图")]
         [SerializeField]
