@@ -627,6 +627,7 @@ namespace Obbetia.Core.LF3D
 
             RenderTexture.active = Compensation;
             Graphics.Blit(Correct, Compensation);
+            Destroy(Correct);
         }
     }
 }

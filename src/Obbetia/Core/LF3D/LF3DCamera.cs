@@ -512,6 +512,7 @@ namespace Obbetia.Core.LF3D
             RenderTexture.active = Compensation;
             RenderTexture _rt = Compensation;
             Graphics.Blit(tex, _rt);
+            Destroy(tex);
         }
     }
 }

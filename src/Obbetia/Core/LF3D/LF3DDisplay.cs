@@ -279,6 +279,7 @@ public class LF3DDisplay : LFBaseCamera
         RenderTexture.active = CompRT;
         RenderTexture currentActive = CompRT;
         Graphics.Blit(tex2d, currentActive);
+        Destroy(tex2d);
     }
 
     void Release()
@@ -288,6 +289,7 @@ public class LF3DDisplay : LFBaseCamera
         if (inputRT)
         {
             inputRT.Release();
+            DestroyImmediate(inputRT);
             inputRT = null;
         }
 

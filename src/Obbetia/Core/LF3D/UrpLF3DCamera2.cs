@@ -535,6 +535,7 @@ namespace Obbetia.Core.LF3D
             Texture2D texture2D = TextureLoader.LoadImage(path, 3840, 2160);
             RenderTexture.active = Compensation;
             Graphics.Blit(texture2D, (RenderTexture)Compensation);
+            Destroy(texture2D);
         }
 
         void Release()
