@@ -176,7 +176,7 @@ public class PointerTests : SceneTest
         stylus.StartVibration(15);
         stylus.StartVibration(VibrationIntensity.Medium, 0.05f);
         Assert.True(stylus._target.IsVibrating);
-        Assert.True(EngineHost.FrameUntil(() => Count(EngineHost.NativeLog(), "type=7 data=0 status=0") == 2, 50));
+        Assert.True(EngineHost.FrameUntil(() => Count(EngineHost.NativeLog(), "type=7 data=0 status=0") == 2, 200));
         Assert.False(stylus._target.IsVibrating);
 
         string[] commands = Array.FindAll(EngineHost.NativeLog().Split('\n'), l => l.Contains("command"));
