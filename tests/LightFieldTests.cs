@@ -116,9 +116,8 @@ public class LightFieldTests : SceneTest
         Assert.True(EngineHost.FrameUntil(() => t2b.eyeTrackerManager.FacePosition().z == 0, 100));
         int lost = Time.frameCount;
         Assert.True(EngineHost.FrameUntil(() => LeftEye.transform.localPosition.x == 0, 100));
-        // LateUpdate steps the motion twice a frame (directly and through updateMonoCamera), so the
-        // 0.2 s delay and 0.1 s transition take at least 7 frames of 0.02 s.
-        Assert.InRange(Time.frameCount - lost, 7, 9);
+        // The 0.2 s delay and 0.1 s transition take at least 15 frames of 0.02 s.
+        Assert.InRange(Time.frameCount - lost, 15, 17);
         Assert.True(EngineHost.FrameUntil(() => Math.Abs(LeftEye.transform.localPosition.x + 0.03f) < 1e-5f, 150));
     }
 

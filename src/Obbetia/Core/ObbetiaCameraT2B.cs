@@ -233,9 +233,8 @@ namespace Obbetia.Core
 
             UpdateHDR();
            
-            updateCameraMotion();
-            UpdateCamera();
             updateMonoCamera();
+            UpdateCamera();
         }
 
         private void                        FixedUpdate()
