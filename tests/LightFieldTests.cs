@@ -132,6 +132,16 @@ public class LightFieldTests : SceneTest
     }
 
     [Fact]
+    public void T2BWithoutAnEyeTrackerManagerStillUpdatesItsEyes()
+    {
+        StartT2B(Data("t2b")).eyeTrackerManager = null;
+        EngineHost.Frame(3);
+
+        Assert.False(Logged("NullReferenceException"));
+        Assert.Equal(new Rect(0.5f, 0, 0.5f, 1), RightEye.rect);
+    }
+
+    [Fact]
     public void LF3DCameraFollowsTheFaceAndRendersTwoViewsAFrame()
     {
         EngineHost.Paced = true;

@@ -392,7 +392,7 @@ namespace Obbetia.Core
   
             float face_single_x = LF3DRender.SingX();
             float face_single_y = LF3DRender.SingY();
-            UnityEngine.Vector3 ret = eyeTrackerManager.LastFacePosition();
+            UnityEngine.Vector3 ret = eyeTrackerManager != null ? eyeTrackerManager.LastFacePosition() : Vector3.zero;
 
             ret.x = face_single_x*Mathf.Clamp(ret.x, X_axis.x, X_axis.y) * ViewerScale;
             ret.y = (float)(face_single_y * Mathf.Clamp(ret.y, Y_axis.x, Y_axis.y));
