@@ -608,6 +608,13 @@ namespace Obbetia.Core
                 DestroyImmediate(renderTargetTexture);
                 renderTargetTexture = null;
             }
+
+            if (compRT != null && compRT.IsCreated())
+            {
+                compRT.Release();
+                DestroyImmediate(compRT);
+                compRT = null;
+            }
         }
     }
 }
