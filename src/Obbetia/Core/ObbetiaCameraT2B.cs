@@ -445,7 +445,7 @@ namespace Obbetia.Core
             quiltY = DisplayReferenceResolution.y / 2;
             quiltRT = new RenderTexture(new RenderTextureDescriptor(quiltX, quiltY, HDR ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default)
             {
-                graphicsFormat = this.graphicsFormat, depthBufferBits = 24
+                graphicsFormat = HDR ? UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat : this.graphicsFormat, depthBufferBits = 24
             });
             
             quiltRT.name = "QuiltRT";
