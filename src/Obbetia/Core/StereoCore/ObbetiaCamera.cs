@@ -392,7 +392,7 @@ namespace Obbetia.Core.StereoCore
             else if (Platform == DevicePlatform.U3)
             {
                 ObbetiaPlugin.Instance.isU3 = true;
-                StreamReader sr = new StreamReader(Application.streamingAssetsPath + "/data.txt");
+                using StreamReader sr = new StreamReader(Application.streamingAssetsPath + "/data.txt");
                 while (!sr.EndOfStream)
                 {
                     float.Parse(sr.ReadLine());
