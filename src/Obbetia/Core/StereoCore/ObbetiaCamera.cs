@@ -574,7 +574,7 @@ namespace Obbetia.Core.StereoCore
                     ThisCam = GetComponent<Camera>();
                 }
 
-                float nearClipPlaneAdj = Mathf.Clamp(value, -100, +100);
+                nearClipPlaneAdj = Mathf.Clamp(value, -100, +100);
                 float nearClip = ThisCam.nearClipPlane + nearClipPlaneAdj;
                 // Check clip value doesn't bring camera within the minimum and maximum range
                 if (nearClip > NearClamp * WorldScale.x / 10 &&
