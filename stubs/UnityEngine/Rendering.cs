@@ -290,7 +290,7 @@ namespace UnityEngine.Experimental.Rendering
     {
         None, R8G8B8A8_SRGB, R8G8B8A8_UNorm, R8G8B8A8_SNorm, R8G8B8A8_UInt, R8G8B8A8_SInt,
         R16G16B16A16_UNorm, R16G16B16A16_SNorm, R16G16B16A16_UInt, R16G16B16A16_SInt,
-        R32G32B32A32_UInt, R32G32B32A32_SInt, R32G32B32_SInt, R16G16B16A16_SFloat, R32G32B32A32_SFloat
+        R32G32B32A32_UInt, R32G32B32A32_SInt, R16G16B16A16_SFloat, R32G32B32A32_SFloat
     }
 
     public enum TextureCreationFlags { MipChain }

@@ -483,7 +483,7 @@ namespace Obbetia.Core
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_UInt:
                     format = 0x03;
                     break;
-                case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32_SInt:
+                case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SInt:
                     format = 0x04;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat:
@@ -578,6 +578,7 @@ namespace Obbetia.Core
             RenderTexture.active = Compensation;
             var temp = Compensation;
             Graphics.Blit(compensation, temp);
+            Destroy(compensation);
         }
         #endregion
 
