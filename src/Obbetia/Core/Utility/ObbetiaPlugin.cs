@@ -36,7 +36,7 @@ namespace Obbetia.Core.Utility
         /// GetStylusData reuses this each iteration, so it doesn't allocate a new wait object every
         /// frame.
         /// </summary>
-        private WaitForEndOfFrame _fram = new WaitForEndOfFrame();
+        private WaitForEndOfFrame _endOfFrame = new WaitForEndOfFrame();
         private ObbetiaPose _pose;
         private byte[] _stylusDataBytes = new byte[32];
         private Task stylusDataTask;
@@ -170,11 +170,11 @@ namespace Obbetia.Core.Utility
                     // 提取JSON字符串的字节并解码
                     byte[] jsonBytes = new byte[length];
                     Array.Copy(allData, 36, jsonBytes, 0, length);
-                    string text2 = System.Text.Encoding.UTF8.GetString(jsonBytes);
+                    string json = System.Text.Encoding.UTF8.GetString(jsonBytes);
                     
-                    if (!string.IsNullOrEmpty(text2))
+                    if (!string.IsNullOrEmpty(json))
                     {
-                        m_DataQueue.Enqueue(text2);
+                        m_DataQueue.Enqueue(json);
                         // The return value is discarded; the call only updates the input-interval
                         // fields.
                         GetMilliTimeStamp();
@@ -238,8 +238,8 @@ namespace Obbetia.Core.Utility
             }
             if (m_ButtonQueue.Count > 0)
             {
-                byte[] tbuttonData = m_ButtonQueue.Last();
-                _stylusSensorStruct = ParseByteArray(tbuttonData);
+                byte[] buttonData = m_ButtonQueue.Last();
+                _stylusSensorStruct = ParseByteArray(buttonData);
                 m_ButtonQueue.Clear();
             }
         }
@@ -310,18 +310,18 @@ namespace Obbetia.Core.Utility
 
                 // The aligner's world position becomes the final translation, applied after
                 // rotation and FOV scaling.
-                var CenterPoint = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.position;
-                rotatedTipPoint1 = rotatedTipPoint1 + CenterPoint - CenterPoint;
-                var vertAngle = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation;
-                rotatedTipPoint1 = vertAngle * rotatedTipPoint1;
+                var centerPoint = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.position;
+                rotatedTipPoint1 = rotatedTipPoint1 + centerPoint - centerPoint;
+                var alignerRotation = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation;
+                rotatedTipPoint1 = alignerRotation * rotatedTipPoint1;
                 //根据屏幕的宽度修改视角
                 var fovScale = Mathf.Sqrt(tCamera.fovScaleFactor);
                 rotatedTipPoint1 *= fovScale;
-                var filterTipPoint = rotatedTipPoint1 + CenterPoint;
+                var filterTipPoint = rotatedTipPoint1 + centerPoint;
 
                 // The aligner rotation also applies to the orientation, so position and rotation
                 // end up in the same frame.
-                rotatedRotation = vertAngle * rotatedRotation;
+                rotatedRotation = alignerRotation * rotatedRotation;
                 Matrix4x4 matrix = Matrix4x4.TRS(filterTipPoint, rotatedRotation,
                     Vector3.one);
                 _pose.matrix = matrix;
@@ -366,8 +366,7 @@ namespace Obbetia.Core.Utility
         /// </summary>
         public Quaternion ConvertQuaternion(Quaternion A)
         {
-            Quaternion q = new Quaternion(A.y, -A.z, -A.x, A.w).normalized;
-            return q;
+            return new Quaternion(A.y, -A.z, -A.x, A.w).normalized;
         }
 
         //获取笔尖坐标等数据
@@ -382,16 +381,15 @@ namespace Obbetia.Core.Utility
             {
                 if (ObbetiaCamera.enableDebugging)
                     ObbetiaLog.Log(currentStylusData);
-                string text2 = currentStylusData;
                 var fovScale = (tCamera.fovScaleFactor + 1) / 2;
 
-                StylusStruct info = JsonConvert.DeserializeObject<StylusStruct>(text2);
+                StylusStruct info = JsonConvert.DeserializeObject<StylusStruct>(currentStylusData);
                 _pose.timestamp = info.time_stamp;
-                var conver = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation * new Vector3((float)info.tip_coord[0], (float)info.tip_coord[1], (float)-info.tip_coord[2] + 20) * 1f * ObbetiaProvider.ViewerScale * fovScale / 1000f;
-                var conver2 = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation * new Vector3((float)info.hat_coord[0], (float)info.hat_coord[1], (float)-info.hat_coord[2] + 20) * 1f * ObbetiaProvider.ViewerScale * fovScale / 1000f;
+                var tipPoint = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation * new Vector3((float)info.tip_coord[0], (float)info.tip_coord[1], (float)-info.tip_coord[2] + 20) * ObbetiaProvider.ViewerScale * fovScale / 1000f;
+                var hatPoint = ObbetiaProvider.CurrentFrame.DisplayAligner.transform.rotation * new Vector3((float)info.hat_coord[0], (float)info.hat_coord[1], (float)-info.hat_coord[2] + 20) * ObbetiaProvider.ViewerScale * fovScale / 1000f;
 
-                rotatedTipPoint = conver + PointOffet;
-                rotatedHatPoint = conver2 + HatOffset;
+                rotatedTipPoint = tipPoint + PointOffet;
+                rotatedHatPoint = hatPoint + HatOffset;
 
                 rotatedTipPoint += Vector3.one * (0.5f - ObbetiaProvider.CurrentFrame.DisplayAligner.Pivot) * ObbetiaProvider.DisplaySize.y * ObbetiaProvider.ViewerScale + ObbetiaProvider.CurrentFrame.transform.position;
                 rotatedHatPoint += Vector3.one * (0.5f - ObbetiaProvider.CurrentFrame.DisplayAligner.Pivot) * ObbetiaProvider.DisplaySize.y * ObbetiaProvider.ViewerScale + ObbetiaProvider.CurrentFrame.transform.position;
@@ -436,8 +434,7 @@ namespace Obbetia.Core.Utility
                 inputTimeSpan = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - lastTime;
                 lastTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             }
-            long milliTimeStamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); 
-            return milliTimeStamp;
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         }
 
@@ -455,7 +452,7 @@ namespace Obbetia.Core.Utility
             {
                 try
                 {
-                    var obj = JToken.Parse(strInput);
+                    JToken.Parse(strInput);
                     return true;
                 }
                 catch (JsonReaderException)
@@ -504,7 +501,7 @@ namespace Obbetia.Core.Utility
         {
             while (true)
             {
-                yield return _fram;
+                yield return _endOfFrame;
 
                 byte[] stylusDataBytes = new byte[32];
 
