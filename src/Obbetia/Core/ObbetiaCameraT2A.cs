@@ -33,10 +33,10 @@ namespace Obbetia.Core
                 return;
             }
 
-            Vector3 topLeft = new Vector3(-width_m / 2, -height_m / 2, 0) * fovScaleFactor;
-            Vector3 bottomRight = new Vector3(width_m / 2, -height_m / 2, 0) * fovScaleFactor;
-            Vector3 bottomLeft = new Vector3(-width_m / 2, height_m / 2, 0) * fovScaleFactor;
-            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Right, _viewpoint, topLeft, bottomRight, bottomLeft,
+            Vector3 lowerLeft = new Vector3(-width_m / 2, -height_m / 2, 0) * fovScaleFactor;
+            Vector3 lowerRight = new Vector3(width_m / 2, -height_m / 2, 0) * fovScaleFactor;
+            Vector3 upperLeft = new Vector3(-width_m / 2, height_m / 2, 0) * fovScaleFactor;
+            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Right, _viewpoint, lowerLeft, lowerRight, upperLeft,
                 Camera.nearClipPlane, Camera.farClipPlane);
         }
     }

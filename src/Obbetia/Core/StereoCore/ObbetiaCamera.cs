@@ -178,8 +178,8 @@ namespace Obbetia.Core.StereoCore
             {
                 if (thisCam == null || ThisCam == null)
                 {
-                    thisCam = (Camera) transform.GetComponent<Camera>();
-                    ThisCam = (Camera) transform.GetComponent<Camera>();
+                    thisCam = transform.GetComponent<Camera>();
+                    ThisCam = transform.GetComponent<Camera>();
                 }
 
                 return ThisCam;
@@ -315,78 +315,78 @@ namespace Obbetia.Core.StereoCore
                 ThisCam.clearFlags = CameraClearFlags.Depth;
                 ThisCam.cullingMask = cameraMaskLayers;
                 
-                ObbetiaCameraT2B _newCmt = transform.gameObject.AddComponent<ObbetiaCameraT2B>();
-                _newCmt.enableStereo = enableStereo; 
-                _newCmt.fovScaleFactor = fovScaleFactor;
-                _newCmt.stereoToMonoDelay = stereoToMonoDelay;
-                _newCmt.stereoToMonoDuration = stereoToMonoDuration;
-                _newCmt.monoToStereoDuration = monoToStereoDuration;
-                _newCmt.displayReferenceResolution = ObbetiaProvider.DisplayReferenceResolution*2;
-                _newCmt.debugMode = debugMode;
-                _newCmt.showGizmos = showGizmos;
-                _newCmt.NearClamp = NearClamp;
-                _newCmt.leftCamera = leftCamera;
-                _newCmt.rightCamera = rightCamera;
-                _newCmt.leftEye = leftCamera;
-                _newCmt.rightEye = rightCamera;
-                _newCmt.leftEyeExcludeLayers = new int[0];
-                _newCmt.rightEyeExcludeLayers = new int[0];
-                _newCmt.v_interocular = 0.040f;
+                ObbetiaCameraT2B newCamera = transform.gameObject.AddComponent<ObbetiaCameraT2B>();
+                newCamera.enableStereo = enableStereo; 
+                newCamera.fovScaleFactor = fovScaleFactor;
+                newCamera.stereoToMonoDelay = stereoToMonoDelay;
+                newCamera.stereoToMonoDuration = stereoToMonoDuration;
+                newCamera.monoToStereoDuration = monoToStereoDuration;
+                newCamera.displayReferenceResolution = ObbetiaProvider.DisplayReferenceResolution*2;
+                newCamera.debugMode = debugMode;
+                newCamera.showGizmos = showGizmos;
+                newCamera.NearClamp = NearClamp;
+                newCamera.leftCamera = leftCamera;
+                newCamera.rightCamera = rightCamera;
+                newCamera.leftEye = leftCamera;
+                newCamera.rightEye = rightCamera;
+                newCamera.leftEyeExcludeLayers = new int[0];
+                newCamera.rightEyeExcludeLayers = new int[0];
+                newCamera.v_interocular = 0.040f;
                 leftCamera.enabled = true;
                 rightCamera.enabled = true;
-                _newCmt.Platform = DevicePlatform.T2B;
-                _newCmt.smoothTime = 0.25f;
+                newCamera.Platform = DevicePlatform.T2B;
+                newCamera.smoothTime = 0.25f;
                 ThisCam.projectionMatrix = leftCamera.projectionMatrix;
                 ThisCam.enabled = false;
                 
                 //diable motion as it is more noisy than helpful in this version
-                _newCmt.enableMotion = false;
-                _newCmt.gameObject.AddComponent<LensCtrol>();
-                _newCmt.eyeTrackerManager = transform.gameObject.AddComponent<EyeTrackerManager>();
-                CopyPropertiesToChild(_newCmt);
+                newCamera.enableMotion = false;
+                newCamera.gameObject.AddComponent<LensCtrol>();
+                newCamera.eyeTrackerManager = transform.gameObject.AddComponent<EyeTrackerManager>();
+                CopyPropertiesToChild(newCamera);
                 
-                ObbetiaProvider.ObbetiaCamera = _newCmt;
+                ObbetiaProvider.ObbetiaCamera = newCamera;
                 Destroy(this);
             }
             else if (Platform == DevicePlatform.T1)
             {
-                ObbetiaCameraT1 _newCmt = transform.gameObject.AddComponent<ObbetiaCameraT1>();
-                _newCmt.enableStereo = enableStereo; 
-                _newCmt.fovScaleFactor = fovScaleFactor;
-                _newCmt.stereoToMonoDelay = stereoToMonoDelay;
-                _newCmt.stereoToMonoDuration = stereoToMonoDuration;
-                _newCmt.monoToStereoDuration = monoToStereoDuration;
-                _newCmt.leftCamera = leftCamera;
-                _newCmt.rightCamera = rightCamera;
-                _newCmt.debugMode = debugMode;
-                _newCmt.showGizmos = showGizmos;
-                _newCmt.NearClamp = NearClamp;
-                _newCmt.Platform = DevicePlatform.T1;
+                ObbetiaCameraT1 newCamera = transform.gameObject.AddComponent<ObbetiaCameraT1>();
+                newCamera.enableStereo = enableStereo; 
+                newCamera.fovScaleFactor = fovScaleFactor;
+                newCamera.stereoToMonoDelay = stereoToMonoDelay;
+                newCamera.stereoToMonoDuration = stereoToMonoDuration;
+                newCamera.monoToStereoDuration = monoToStereoDuration;
+                newCamera.leftCamera = leftCamera;
+                newCamera.rightCamera = rightCamera;
+                newCamera.debugMode = debugMode;
+                newCamera.showGizmos = showGizmos;
+                newCamera.NearClamp = NearClamp;
+                newCamera.Platform = DevicePlatform.T1;
                 
-                CopyPropertiesToChild(_newCmt);
+                CopyPropertiesToChild(newCamera);
                 
-                ObbetiaProvider.ObbetiaCamera = _newCmt;
+                ObbetiaProvider.ObbetiaCamera = newCamera;
                 Destroy(this);
             }
             else if (Platform == DevicePlatform.T2A)
             {
-                ObbetiaCameraT2A _newCmt = transform.gameObject.AddComponent<ObbetiaCameraT2A>();
-                _newCmt.enableStereo = enableStereo; 
-                _newCmt.fovScaleFactor = fovScaleFactor;
-                _newCmt.stereoToMonoDelay = stereoToMonoDelay;
-                _newCmt.stereoToMonoDuration = stereoToMonoDuration;
-                _newCmt.monoToStereoDuration = monoToStereoDuration;
-                _newCmt.leftCamera = leftCamera;
-                _newCmt.rightCamera = rightCamera;
+                ObbetiaCameraT2A newCamera = transform.gameObject.AddComponent<ObbetiaCameraT2A>();
+                newCamera.enableStereo = enableStereo; 
+                newCamera.fovScaleFactor = fovScaleFactor;
+                newCamera.stereoToMonoDelay = stereoToMonoDelay;
+                newCamera.stereoToMonoDuration = stereoToMonoDuration;
+                newCamera.monoToStereoDuration = monoToStereoDuration;
+                newCamera.leftCamera = leftCamera;
+                newCamera.rightCamera = rightCamera;
                 rightCamera.enabled = true;
                 rightCamera.rect = new Rect(0, 0, 1, 1);
-                _newCmt.debugMode = debugMode;
-                _newCmt.showGizmos = showGizmos;
-                _newCmt.NearClamp = NearClamp;
-                _newCmt.Platform = DevicePlatform.T2A;
+                newCamera.debugMode = debugMode;
+                newCamera.showGizmos = showGizmos;
+                newCamera.NearClamp = NearClamp;
+                newCamera.Platform = DevicePlatform.T2A;
                 transform.gameObject.AddComponent<EyeModelManager>();
-                CopyPropertiesToChild(_newCmt);
-                ObbetiaProvider.ObbetiaCamera = _newCmt;
+                CopyPropertiesToChild(newCamera);
+                ObbetiaProvider.ObbetiaCamera = newCamera;
                 Destroy(this);
             }
             else if (Platform == DevicePlatform.U3)
@@ -439,9 +439,9 @@ namespace Obbetia.Core.StereoCore
             return img;
         }
 
-        protected Vector3 bo = Vector3.zero;
+        protected Vector3 viewerPosition = Vector3.zero;
 
-        protected float bn;
+        protected float pixelSize_m;
 
         private Vector3 EyeLeftDefault;
 
@@ -449,41 +449,39 @@ namespace Obbetia.Core.StereoCore
 
         private void Update()
         {
-            bn = ObbetiaProvider.PixelsizeScreen_mm / 1000f;
+            pixelSize_m = ObbetiaProvider.PixelsizeScreen_mm / 1000f;
             int resolutionX = ObbetiaProvider.DisplayResolution.x;
             int resolutionY = ObbetiaProvider.DisplayResolution.y;
 
-            width_m = resolutionX * bn;
-            height_m = resolutionY * bn;
+            width_m = resolutionX * pixelSize_m;
+            height_m = resolutionY * pixelSize_m;
 
-            bo.z = (Vector3.forward * ObbetiaProvider.WindowSize.magnitude).z;
+            viewerPosition.z = ObbetiaProvider.WindowSize.magnitude;
 
-            EyeLeftDefault = new Vector3((bo.x - stereoBasis / 2) * stereoScaleFactor, bo.y, bo.z);
-            EyeRightDefault = new Vector3((bo.x + stereoBasis / 2) * stereoScaleFactor, bo.y, bo.z);
+            EyeLeftDefault = new Vector3((viewerPosition.x - stereoBasis / 2) * stereoScaleFactor, viewerPosition.y, viewerPosition.z);
+            EyeRightDefault = new Vector3((viewerPosition.x + stereoBasis / 2) * stereoScaleFactor, viewerPosition.y, viewerPosition.z);
 
             float near_clip_plane = Camera.nearClipPlane;
             float far_clip_plane = Camera.farClipPlane;
 
             Vector3 eye_pos = (EyeLeftDefault + EyeRightDefault) / 2;
 
-            Vector3 topLeft = new Vector3(-width_m / 2, -height_m / 2, 0) * fovScaleFactor;
-            Vector3 buttomRight = new Vector3(width_m / 2, -height_m / 2, 0) * fovScaleFactor;
-            Vector3 bottomLeft = new Vector3(-width_m / 2, height_m / 2, 0) * fovScaleFactor; 
+            Vector3 lowerLeft = new Vector3(-width_m / 2, -height_m / 2, 0) * fovScaleFactor;
+            Vector3 lowerRight = new Vector3(width_m / 2, -height_m / 2, 0) * fovScaleFactor;
+            Vector3 upperLeft = new Vector3(-width_m / 2, height_m / 2, 0) * fovScaleFactor; 
 
-            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Left, eye_pos, topLeft, buttomRight, bottomLeft, near_clip_plane, far_clip_plane);
-            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Right, eye_pos, topLeft, buttomRight, bottomLeft, near_clip_plane, far_clip_plane);
-            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Mono, eye_pos, topLeft, buttomRight, bottomLeft, near_clip_plane, far_clip_plane);
+            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Left, eye_pos, lowerLeft, lowerRight, upperLeft, near_clip_plane, far_clip_plane);
+            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Right, eye_pos, lowerLeft, lowerRight, upperLeft, near_clip_plane, far_clip_plane);
+            UpdateEyeProjection(Camera.MonoOrStereoscopicEye.Mono, eye_pos, lowerLeft, lowerRight, upperLeft, near_clip_plane, far_clip_plane);
             
         }
 
         protected void UpdateEyeProjection(Camera.MonoOrStereoscopicEye eye, Vector3 EyePos, Vector3 pa, Vector3 pb,
             Vector3 pc, float NearClipPlane, float FarClipPlane)
         {
-            float port_aspect_ratio = 1f;
-            float multiplier = 1f;
-            Vector3 pa1 = new Vector3(pa.x, pa.y / port_aspect_ratio, 0f) * multiplier;
-            Vector3 pb1 = new Vector3(pb.x, pb.y / port_aspect_ratio, 0f) * multiplier;
-            Vector3 pc1 = new Vector3(pc.x, pc.y / port_aspect_ratio, 0f) * multiplier;
+            Vector3 pa1 = new Vector3(pa.x, pa.y, 0f);
+            Vector3 pb1 = new Vector3(pb.x, pb.y, 0f);
+            Vector3 pc1 = new Vector3(pc.x, pc.y, 0f);
             Vector3 va; // from pe to pa
             Vector3 vb; // from pe to pb
             Vector3 vc; // from pe to pc
