@@ -23,8 +23,8 @@ namespace Obbetia.Core
 
         [Tooltip("最佳观看距离（（单位：米）")]
         public float                          viewingDistance = 0.55f;
-        public float                          CoupledZoneDepth = -0.1f;
-        public float                          UncoupledZoneDepth = 0.2f;
+        public float                          CoupledZoneDepth = ObbetiaFrustum.CoupledZoneDepth;
+        public float                          UncoupledZoneDepth = ObbetiaFrustum.UncoupledZoneDepth;
 
         [Header("Stereo Camera")]
 
@@ -206,10 +206,10 @@ namespace Obbetia.Core
             float move_x = panelDistance * this.transform.localPosition.x / this.transform.localPosition.z;
             float move_y = panelDistance * this.transform.localPosition.y / this.transform.localPosition.z;
 
-            Vector3 panel_p0 = new Vector3((float)(-w) + move_x, (float)(h) + move_y, 1.0f  * panelDistance);
-            Vector3 panel_p1 = new Vector3((float)(w)  + move_x, (float)(h) + move_y, 1.0f  * panelDistance);
-            Vector3 panel_p2 = new Vector3((float)(-w) + move_x, (float)(-h) + move_y, 1.0f  * panelDistance);
-            Vector3 panel_p3 = new Vector3((float)(w)  + move_x, (float)(-h) + move_y, 1.0f  * panelDistance);
+            Vector3 panel_p0 = new Vector3((float)(-w) + move_x, (float)(h) + move_y, panelDistance);
+            Vector3 panel_p1 = new Vector3((float)(w)  + move_x, (float)(h) + move_y, panelDistance);
+            Vector3 panel_p2 = new Vector3((float)(-w) + move_x, (float)(-h) + move_y, panelDistance);
+            Vector3 panel_p3 = new Vector3((float)(w)  + move_x, (float)(-h) + move_y, panelDistance);
 
             World_p0 = this.transform.TransformPoint(panel_p0);
             World_p1 = this.transform.TransformPoint(panel_p1);
@@ -369,17 +369,17 @@ namespace Obbetia.Core
                     isInStereoMode = !isInStereoMode;
                         
                     // 设置目标双目间距
-                    interocularDistance = isInStereoMode ? 0.06f : 0;
+                    interocularDistance = isInStereoMode ? ObbetiaFrustum.DefaultIpd : 0;
                 }
                 else
                 {
                     // 过渡中，计算插值比例
-                    float t = (float)(transitionTimer / currentTransitionDuration);
+                    float t = transitionTimer / currentTransitionDuration;
 
                     // 根据当前模式和进度设置插值的目标值
                     interocularDistance = isInStereoMode ?
-                        Mathf.Lerp(0.06f, 0, t) :
-                        Mathf.Lerp(0, 0.06f, t);
+                        Mathf.Lerp(ObbetiaFrustum.DefaultIpd, 0, t) :
+                        Mathf.Lerp(0, ObbetiaFrustum.DefaultIpd, t);
                 }
             }        
             // 更新相机位置和旋转
@@ -388,16 +388,16 @@ namespace Obbetia.Core
 
        private void UpdateCameraTransform()
         {
-            float viewerScale = viewingDistance * ViewerScale;
+            float scaledViewingDistance = viewingDistance * ViewerScale;
   
-            float face_single_x = LF3DRender.SingX();
-            float face_single_y = LF3DRender.SingY();
-            UnityEngine.Vector3 ret = eyeTrackerManager != null ? eyeTrackerManager.LastFacePosition() : Vector3.zero;
+            float signX = LF3DRender.SingX();
+            float signY = LF3DRender.SingY();
+            UnityEngine.Vector3 face = eyeTrackerManager != null ? eyeTrackerManager.LastFacePosition() : Vector3.zero;
 
-            ret.x = face_single_x*Mathf.Clamp(ret.x, X_axis.x, X_axis.y) * ViewerScale;
-            ret.y = (float)(face_single_y * Mathf.Clamp(ret.y, Y_axis.x, Y_axis.y));
-            ret.z = Mathf.Clamp(ret.z, Z_axis.x, Z_axis.y) * ViewerScale;                 
-            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new UnityEngine.Vector3(ret.x, ret.y, frozenZ_axis ? -1f*viewerScale: -1f*ret.z), ref velocity, smoothTime);
+            face.x = signX*Mathf.Clamp(face.x, X_axis.x, X_axis.y) * ViewerScale;
+            face.y = signY * Mathf.Clamp(face.y, Y_axis.x, Y_axis.y);
+            face.z = Mathf.Clamp(face.z, Z_axis.x, Z_axis.y) * ViewerScale;                 
+            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new UnityEngine.Vector3(face.x, face.y, frozenZ_axis ? -1f*scaledViewingDistance: -1f*face.z), ref velocity, smoothTime);
             transform.localRotation = Quaternion.Euler(0, 0, 0);
         }
         #endregion
@@ -441,7 +441,7 @@ namespace Obbetia.Core
                 DestroyImmediate(quiltRT);
             }
             // Calculate Quilt Resolution
-            quiltX = DisplayReferenceResolution.x*1;
+            quiltX = DisplayReferenceResolution.x;
             quiltY = DisplayReferenceResolution.y / 2;
             quiltRT = new RenderTexture(new RenderTextureDescriptor(quiltX, quiltY, HDR ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default)
             {
@@ -576,8 +576,7 @@ namespace Obbetia.Core
             var compensation = TextureLoader.LoadImage(path, 3840, 2160);
 
             RenderTexture.active = Compensation;
-            var temp = Compensation;
-            Graphics.Blit(compensation, temp);
+            Graphics.Blit(compensation, Compensation);
             Destroy(compensation);
         }
         #endregion
