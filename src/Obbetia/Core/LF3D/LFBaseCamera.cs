@@ -110,14 +110,14 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
         float e = -(far + near) / (far - near);
         float f = -(2.0F * far * near) / (far - near);
         float g = -1.0F;
-        Matrix4x4 matrix4x = new Matrix4x4();
+        Matrix4x4 matrix = new Matrix4x4();
 
-        matrix4x[0, 0] = a; matrix4x[0, 1] = 0; matrix4x[0, 2] = c; matrix4x[0, 3] = 0;
-        matrix4x[1, 0] = 0; matrix4x[1, 1] = b; matrix4x[1, 2] = d; matrix4x[1, 3] = 0;
-        matrix4x[2, 0] = 0; matrix4x[2, 1] = 0; matrix4x[2, 2] = e; matrix4x[2, 3] = f;
-        matrix4x[3, 0] = 0; matrix4x[3, 1] = 0; matrix4x[3, 2] = g; matrix4x[3, 3] = 0;
+        matrix[0, 0] = a; matrix[0, 1] = 0; matrix[0, 2] = c; matrix[0, 3] = 0;
+        matrix[1, 0] = 0; matrix[1, 1] = b; matrix[1, 2] = d; matrix[1, 3] = 0;
+        matrix[2, 0] = 0; matrix[2, 1] = 0; matrix[2, 2] = e; matrix[2, 3] = f;
+        matrix[3, 0] = 0; matrix[3, 1] = 0; matrix[3, 2] = g; matrix[3, 3] = 0;
 
-        return matrix4x;
+        return matrix;
     }
 
     public void CalculateProjectionMatrix(Camera stereoCamera, float convergencePlaneDis, float cameraDis, bool isLeftCamera)
@@ -139,9 +139,9 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
         double left = isLeftCamera == true ? -nearClipPlaneWidth / 2 + offsetPixel : -nearClipPlaneWidth / 2;
         double right = isLeftCamera == true ? nearClipPlaneWidth / 2 : nearClipPlaneWidth / 2 - offsetPixel;
 
-        float claNum = (float)((nearClipPlaneWidth - offsetPixel) / stereoCamera.aspect / 2.0f);
-        double top = claNum;
-        double bottom = -claNum;
+        float halfHeight = (float)((nearClipPlaneWidth - offsetPixel) / stereoCamera.aspect / 2.0f);
+        double top = halfHeight;
+        double bottom = -halfHeight;
 
         //计算相机的投影矩阵。
         Matrix4x4 projectionMatrix = PerspectiveOffCenter((float)left, (float)right, (float)bottom, (float)top, near, far);
@@ -186,9 +186,9 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
                 right = nearClipPlaneWidth / 2;
                 break;
         }
-        float claNum = (float)(nearClipPlaneWidth / stereoCamera.aspect  / 2);
-        float bottom = -claNum;
-        float top = claNum;
+        float halfHeight = nearClipPlaneWidth / stereoCamera.aspect  / 2;
+        float bottom = -halfHeight;
+        float top = halfHeight;
         Matrix4x4 projectionMatrix = PerspectiveOffCenter(left - offsetPixelX, right - offsetPixelX, bottom - offsetPixelY, top - offsetPixelY, near, far);
         stereoCamera.projectionMatrix = projectionMatrix;
     }
