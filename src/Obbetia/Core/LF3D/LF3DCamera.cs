@@ -241,10 +241,10 @@ namespace Obbetia.Core.LF3D
             double x = y * MonoCamera.aspect;
             float offsetX = panelDistance * transform.localPosition.x / transform.localPosition.z;
             float offsetY = panelDistance * transform.localPosition.y / transform.localPosition.z;
-            Vector3 local_p0 = new Vector3((float)(-x) + offsetX, (float)y + offsetY, 0.0f + panelDistance);
-            Vector3 local_p1 = new Vector3((float)x + offsetX, (float)y + offsetY, 0.0f + panelDistance);
-            Vector3 local_p2 = new Vector3((float)(-x) + offsetX, (float)(-y) + offsetY, 0.0f + panelDistance);
-            Vector3 local_p3 = new Vector3((float)x + offsetX, (float)(-y) + offsetY, 0.0f + panelDistance);
+            Vector3 local_p0 = new Vector3((float)(-x) + offsetX, (float)y + offsetY, panelDistance);
+            Vector3 local_p1 = new Vector3((float)x + offsetX, (float)y + offsetY, panelDistance);
+            Vector3 local_p2 = new Vector3((float)(-x) + offsetX, (float)(-y) + offsetY, panelDistance);
+            Vector3 local_p3 = new Vector3((float)x + offsetX, (float)(-y) + offsetY, panelDistance);
             World_p0 = transform.TransformPoint(local_p0);
             World_p1 = transform.TransformPoint(local_p1);
             World_p2 = transform.TransformPoint(local_p2);
@@ -326,10 +326,10 @@ namespace Obbetia.Core.LF3D
         
         void SetCameraFOV()
         {
-            float panelDistance = (float)(Mathf.Atan(displayReferenceSize.y / 2 / viewingDistance) * 360f / Math.PI);
+            float fov = (float)(Mathf.Atan(displayReferenceSize.y / 2 / viewingDistance) * 360f / Math.PI);
             MonoCamera.ResetAspect();
             MonoCamera.aspect = (float)DisplayReferenceResolution.x / DisplayReferenceResolution.y;
-            MonoCamera.fieldOfView = panelDistance;
+            MonoCamera.fieldOfView = fov;
             stereoCamera.CopyFrom(this.MonoCamera);
         }
 
@@ -413,13 +413,13 @@ namespace Obbetia.Core.LF3D
                 return;
             }
 
-            float x_sing = LF3DRender.SingX();
-            float Y_sing = LF3DRender.SingY();
+            float signX = LF3DRender.SingX();
+            float signY = LF3DRender.SingY();
             
             Vector3 face_position = eyeTrackerManager.FacePosition();
             Debug.Log("face position:" + face_position.ToString("F4"));
-            face_position.x = x_sing * Mathf.Clamp(face_position.x, X_axis.x, X_axis.y) * ViewerScale;
-            face_position.y = (float)(Y_sing * Mathf.Clamp(face_position.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2.0) * ViewerScale;
+            face_position.x = signX * Mathf.Clamp(face_position.x, X_axis.x, X_axis.y) * ViewerScale;
+            face_position.y = (float)(signY * Mathf.Clamp(face_position.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2.0) * ViewerScale;
             transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new Vector3(face_position.x, face_position.y, -1f * panelDistance), ref velocity, smoothTime, maxSpeed);
         }
         
@@ -476,8 +476,7 @@ namespace Obbetia.Core.LF3D
         {
             int index = viewtotal - view - 1;
             int x = (view % tileX_num) * quiltX / tileX_num;
-            int v = tileX_num;
-            int y = (index / v) * quiltY / tileY_num;
+            int y = (index / tileX_num) * quiltY / tileY_num;
             Rect rect = new Rect(x, y, quiltX / tileX_num, quiltY / tileY_num);
 
             if (!quiltRT.IsCreated())
@@ -510,8 +509,7 @@ namespace Obbetia.Core.LF3D
             Debug.Log("load compensation");
             Texture2D tex = TextureLoader.LoadImage(path, 3840, 2160);
             RenderTexture.active = Compensation;
-            RenderTexture _rt = Compensation;
-            Graphics.Blit(tex, _rt);
+            Graphics.Blit(tex, Compensation);
             Destroy(tex);
         }
     }
