@@ -130,16 +130,16 @@ public class LF3DDisplay : LFBaseCamera
         }
 
         string compPath = "";
-        string compPath2 = "";
+        string compPath156 = "";
         if (UnityEngine.Application.platform == RuntimePlatform.Android)
         {
             compPath = "/storage/emulated/0/ylDeviceConfig/Textures/CpMatrix.png";
-            compPath2 = "/storage/emulated/0/ylDeviceConfig/Textures/CpMatrix156.png";
+            compPath156 = "/storage/emulated/0/ylDeviceConfig/Textures/CpMatrix156.png";
         }
         else
         {
             compPath = System.IO.Path.Combine(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "../../"), "pelvarel/CpMatrix.png");
-            compPath2 = System.IO.Path.Combine(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
+            compPath156 = System.IO.Path.Combine(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
         }
 
         if (System.IO.File.Exists(compPath))
@@ -149,11 +149,11 @@ public class LF3DDisplay : LFBaseCamera
             LoadCompTex2D(compPath);
             LF3DRender.ConfigComTexture(CompRT);
         }
-        else if (System.IO.File.Exists(compPath2))
+        else if (System.IO.File.Exists(compPath156))
         {
-            Debug.Log(compPath2);
+            Debug.Log(compPath156);
             LF3DRender.InitLF3DGraphic(LF3DRender.LF3DDeviceType.kLF3DDevice156C);
-            LoadCompTex2D(compPath2);
+            LoadCompTex2D(compPath156);
             LF3DRender.ConfigComTexture(CompRT);
         }
         else
@@ -277,8 +277,7 @@ public class LF3DDisplay : LFBaseCamera
         Debug.Log("load compensation texture");
         Texture2D tex2d = TextureLoader.LoadImage(path,3840,2160);
         RenderTexture.active = CompRT;
-        RenderTexture currentActive = CompRT;
-        Graphics.Blit(tex2d, currentActive);
+        Graphics.Blit(tex2d, CompRT);
         Destroy(tex2d);
     }
 
