@@ -76,10 +76,10 @@ namespace Obbetia.Core.LF3D
                 Display.displays[displayIndex].SetRenderingResolution(Display.displays[displayIndex].systemWidth, Display.displays[displayIndex].systemHeight);
                 print(Display.displays[displayIndex].renderingWidth);
             }
-            StartCoroutine(StartPlayert());
+            StartCoroutine(StartPlayer());
         }
 
-        IEnumerator StartPlayert()
+        IEnumerator StartPlayer()
         {
             yield return new WaitUntil(() => this != null);
             colorRT = new RenderTexture(stereoCamera.pixelWidth, stereoCamera.pixelHeight, 0);
@@ -98,19 +98,19 @@ namespace Obbetia.Core.LF3D
             }
             else
             {
-                string path1 = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix.png");
+                string compPath = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix.png");
 
-                string path2 = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
-                if (File.Exists(path1))
+                string compPath156 = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
+                if (File.Exists(compPath))
                 {
                     LF3DRender.InitLF3DGraphic(LF3DRender.LF3DDeviceType.kLF3DDevice650C);
-                    GetCompensation(path1);
+                    GetCompensation(compPath);
                     LF3DRender.ConfigComTexture(Compensation);
                 }
-                else if (File.Exists(path2))
+                else if (File.Exists(compPath156))
                 {
                     LF3DRender.InitLF3DGraphic(LF3DRender.LF3DDeviceType.kLF3DDevice156C);
-                    GetCompensation(path2);
+                    GetCompensation(compPath156);
                     LF3DRender.ConfigComTexture(Compensation);
                 }
                 else
@@ -208,8 +208,7 @@ namespace Obbetia.Core.LF3D
             Debug.Log("load compensation");
             var texture = TextureLoader.LoadImage(path, 3840, 2160);
             RenderTexture.active = Compensation;
-            var dstTex = Compensation;
-            Graphics.Blit(texture, dstTex);
+            Graphics.Blit(texture, Compensation);
             Destroy(texture);
         }
 
