@@ -207,29 +207,29 @@ namespace Obbetia.Core.LF3D
                 return;
             }
             updateMonoCamera();
-            float nearClipPlane = Mathf.Abs(transform.localPosition.z);
+            float cameraDistance = Mathf.Abs(transform.localPosition.z);
             
-            GetPlaneVector(nearClipPlane, out Vector3 old1, out Vector3 old2, out Vector3 old3,
-                out Vector3 old4);
-            DrawRect(Color.yellow, old1, old2, old3, old4);
+            GetPlaneVector(cameraDistance, out Vector3 panel1, out Vector3 panel2, out Vector3 panel3,
+                out Vector3 panel4);
+            DrawRect(Color.yellow, panel1, panel2, panel3, panel4);
             
-            GetPlaneVector(nearClipPlane + CoupledZoneDepth*ViewerScale, out Vector3 P1, out Vector3 P2, out Vector3 P3,
-                out Vector3 P4);
-            DrawRect(Color.green, P1, P2, P3, P4);
+            GetPlaneVector(cameraDistance + CoupledZoneDepth*ViewerScale, out Vector3 coupled1, out Vector3 coupled2, out Vector3 coupled3,
+                out Vector3 coupled4);
+            DrawRect(Color.green, coupled1, coupled2, coupled3, coupled4);
 
-            Gizmos.DrawLine(old1, P1);
-            Gizmos.DrawLine(old2, P2);
-            Gizmos.DrawLine(old3, P3);
-            Gizmos.DrawLine(old4, P4);
+            Gizmos.DrawLine(panel1, coupled1);
+            Gizmos.DrawLine(panel2, coupled2);
+            Gizmos.DrawLine(panel3, coupled3);
+            Gizmos.DrawLine(panel4, coupled4);
             
-            GetPlaneVector(nearClipPlane + UncoupledZoneDepth*ViewerScale, out Vector3 P5, out Vector3 P6, out Vector3 P7,
-                out Vector3 P8);
-            DrawRect(Color.blue, P5, P6, P7, P8);
+            GetPlaneVector(cameraDistance + UncoupledZoneDepth*ViewerScale, out Vector3 uncoupled1, out Vector3 uncoupled2, out Vector3 uncoupled3,
+                out Vector3 uncoupled4);
+            DrawRect(Color.blue, uncoupled1, uncoupled2, uncoupled3, uncoupled4);
             
-            Gizmos.DrawLine(old1, P5);
-            Gizmos.DrawLine(old2, P6);
-            Gizmos.DrawLine(old3, P7);
-            Gizmos.DrawLine(old4, P8);
+            Gizmos.DrawLine(panel1, uncoupled1);
+            Gizmos.DrawLine(panel2, uncoupled2);
+            Gizmos.DrawLine(panel3, uncoupled3);
+            Gizmos.DrawLine(panel4, uncoupled4);
         }
         
         private void GetPlaneVector(float panelDistance, out Vector3 World_p0,out Vector3 World_p1,out Vector3 World_p2,out Vector3 World_p3)
@@ -240,15 +240,15 @@ namespace Obbetia.Core.LF3D
             float xDis = panelDistance * transform.localPosition.x / transform.localPosition.z;
             float yDis = panelDistance * transform.localPosition.y / transform.localPosition.z;
             
-            Vector3 P1 = new Vector3(-(float) w + xDis, (float) h + yDis, 0 + panelDistance);
-            Vector3 P2 = new Vector3((float) w + xDis, (float) h + yDis, 0 + panelDistance);
-            Vector3 P3 = new Vector3(-(float) w + xDis, -(float) h + yDis, 0 + panelDistance);
-            Vector3 P4 = new Vector3((float) w + xDis, -(float) h + yDis, 0 + panelDistance);
+            Vector3 local_p0 = new Vector3(-(float) w + xDis, (float) h + yDis, panelDistance);
+            Vector3 local_p1 = new Vector3((float) w + xDis, (float) h + yDis, panelDistance);
+            Vector3 local_p2 = new Vector3(-(float) w + xDis, -(float) h + yDis, panelDistance);
+            Vector3 local_p3 = new Vector3((float) w + xDis, -(float) h + yDis, panelDistance);
 
-            World_p0 = transform.TransformPoint(P1);
-            World_p1 = transform.TransformPoint(P2);
-            World_p2 = transform.TransformPoint(P3);
-            World_p3 = transform.TransformPoint(P4);
+            World_p0 = transform.TransformPoint(local_p0);
+            World_p1 = transform.TransformPoint(local_p1);
+            World_p2 = transform.TransformPoint(local_p2);
+            World_p3 = transform.TransformPoint(local_p3);
         }
 
         private void DrawRect(Color color,Vector3 World_p0, Vector3 World_p1, Vector3 World_p2, Vector3 World_p3)
@@ -280,12 +280,12 @@ namespace Obbetia.Core.LF3D
         private void updateMonoCamera()
         {
             this.updateCameraMotion();
-            float nearClipPlane = Mathf.Abs(transform.localPosition.z);
+            float cameraDistance = Mathf.Abs(transform.localPosition.z);
             Vector2 currentScreenSize = displayReferenceSize * ViewerScale; 
             
-            float distance = currentScreenSize.y / 2f / nearClipPlane;
-            float horizontalFovInRadians = Mathf.Atan(distance) * 2.0f;
-            float Fov = horizontalFovInRadians * Mathf.Rad2Deg;
+            float tanHalfFov = currentScreenSize.y / 2f / cameraDistance;
+            float fovInRadians = Mathf.Atan(tanHalfFov) * 2.0f;
+            float Fov = fovInRadians * Mathf.Rad2Deg;
             MonoCamera.ResetAspect();
             MonoCamera.aspect = (float)DisplayReferenceResolution.x/ DisplayReferenceResolution.y;
             MonoCamera.fieldOfView = Fov;
@@ -306,7 +306,7 @@ namespace Obbetia.Core.LF3D
                 {
                     Graphics.SetRenderTarget(renderTargetTexture);
                 }
-                GL.IssuePluginEvent(LF3DRender.GetRenderEvent(),(int)1);
+                GL.IssuePluginEvent(LF3DRender.GetRenderEvent(),1);
             }
         }
 
@@ -364,17 +364,17 @@ namespace Obbetia.Core.LF3D
                 return;
             }
 
-            float min_dis = viewingDistance * ViewerScale;
+            float scaledViewingDistance = viewingDistance * ViewerScale;
             if (eyeTrackerManager == null || eyeTrackerManager.FacePosition().z <= 0)
             {
                 // 用户离开相机或跟踪不到
-                float singX = LF3DRender.SingX();
-                float singY = LF3DRender.SingY();
-                Vector3 rot = eyeTrackerManager != null ? eyeTrackerManager.LastFacePosition() : Vector3.zero;
-                rot.x = singX * Mathf.Clamp(rot.x, X_axis.x, X_axis.y) * ViewerScale;
-                rot.y = (singY * Mathf.Clamp(rot.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2) * ViewerScale;
-                rot.z = Mathf.Clamp(rot.z, Z_axis.x, Z_axis.y) * ViewerScale;
-                transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new   Vector3(rot.x, rot.y, frozenZ_axis ? (-1f*min_dis) : (-1f * rot.z)), ref velocity, smoothTime);  
+                float signX = LF3DRender.SingX();
+                float signY = LF3DRender.SingY();
+                Vector3 lastFace = eyeTrackerManager != null ? eyeTrackerManager.LastFacePosition() : Vector3.zero;
+                lastFace.x = signX * Mathf.Clamp(lastFace.x, X_axis.x, X_axis.y) * ViewerScale;
+                lastFace.y = (signY * Mathf.Clamp(lastFace.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2) * ViewerScale;
+                lastFace.z = Mathf.Clamp(lastFace.z, Z_axis.x, Z_axis.y) * ViewerScale;
+                transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new   Vector3(lastFace.x, lastFace.y, frozenZ_axis ? (-1f*scaledViewingDistance) : (-1f * lastFace.z)), ref velocity, smoothTime);  
                 transform.localRotation = Quaternion.Euler(0, 0, 0);
                 // 看不到人
                 if (interocularDistance > 0 && stereo)
@@ -395,13 +395,13 @@ namespace Obbetia.Core.LF3D
                     interocularDistance = 0.06f;
                 }
             }
-            float singX1 = LF3DRender.SingX();
-            float singY1 = LF3DRender.SingY();
-            Vector3 rot2 = eyeTrackerManager.FacePosition();
-            rot2.x = singX1 * Mathf.Clamp(rot2.x, X_axis.x, X_axis.y) * ViewerScale;
-            rot2.y = (singY1 * Mathf.Clamp(rot2.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2) * ViewerScale;
-            rot2.z = Mathf.Clamp(rot2.z, Z_axis.x, Z_axis.y) * ViewerScale;
-            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new   Vector3(rot2.x, rot2.y, frozenZ_axis ? (-1f*min_dis) : (-1f * rot2.z)), ref velocity, smoothTime);  
+            float faceSignX = LF3DRender.SingX();
+            float faceSignY = LF3DRender.SingY();
+            Vector3 face = eyeTrackerManager.FacePosition();
+            face.x = faceSignX * Mathf.Clamp(face.x, X_axis.x, X_axis.y) * ViewerScale;
+            face.y = (faceSignY * Mathf.Clamp(face.y, Y_axis.x, Y_axis.y) + displayReferenceSize.y / 2) * ViewerScale;
+            face.z = Mathf.Clamp(face.z, Z_axis.x, Z_axis.y) * ViewerScale;
+            transform.localPosition = Vector3.SmoothDamp(transform.localPosition, new   Vector3(face.x, face.y, frozenZ_axis ? (-1f*scaledViewingDistance) : (-1f * face.z)), ref velocity, smoothTime);  
             transform.localRotation = Quaternion.Euler(0, 0, 0);
         }
 
@@ -422,82 +422,82 @@ namespace Obbetia.Core.LF3D
             quiltRT = new RenderTexture(tDescriptor);
             quiltRT.name = "QuiltRT";
             quiltRT.Create();
-            int valueId;
+            int format;
             switch (quiltRT.graphicsFormat)
             {
                 case GraphicsFormat.R8G8B8A8_SRGB:
                 {
-                    valueId = 29;
+                    format = 29;
                     break;
                 }
                 case GraphicsFormat.R8G8B8A8_UNorm:
                 {
-                    valueId = 28;
+                    format = 28;
                     break;
                 }
                 case GraphicsFormat.R8G8B8A8_SNorm:
                 {
-                    valueId = 31;
+                    format = 31;
                     break;
                 }
                 case GraphicsFormat.R8G8B8A8_UInt:
                 {
-                    valueId = 30;
+                    format = 30;
                     break;
                 }
                 case GraphicsFormat.R8G8B8A8_SInt:
                 {
-                    valueId = 32;
+                    format = 32;
                     break;
                 }
                 case GraphicsFormat.R16G16B16A16_UNorm:
                 {
-                    valueId = 11;
+                    format = 11;
                     break;
                 }
                 case GraphicsFormat.R16G16B16A16_SNorm:
                 {
-                    valueId = 13;
+                    format = 13;
                     break;
                 }
                 case GraphicsFormat.R16G16B16A16_UInt:
                 {
-                    valueId = 12;
+                    format = 12;
                     break;
                 }
                 case GraphicsFormat.R16G16B16A16_SInt:
                 {
-                    valueId = 14;
+                    format = 14;
                     break;
                 }
                 case GraphicsFormat.R32G32B32A32_UInt:
                 {
-                    valueId = 3;
+                    format = 3;
                     break;
                 }
                 case GraphicsFormat.R32G32B32A32_SInt:
                 {
-                    valueId = 4;
+                    format = 4;
                     break;
                 }
                 case GraphicsFormat.R16G16B16A16_SFloat:
                 {
-                    valueId = 10;
+                    format = 10;
                     break;
                 }
                 case GraphicsFormat.R32G32B32A32_SFloat:
                 {
-                    valueId = 2;
+                    format = 2;
                     break;
                 }
                 default:
                 {
-                    valueId = 29;
+                    format = 29;
                     break;
                 }
             }
             
-            LF3DRender.ConfigTexture(quiltRT, valueId);
+            LF3DRender.ConfigTexture(quiltRT, format);
         }
 
         private void SetRenderTarget()
@@ -513,10 +513,10 @@ namespace Obbetia.Core.LF3D
                         Display.displays[MonoCamera.targetDisplay].systemHeight, RenderTextureFormat.Default);
                 tDescriptor.graphicsFormat = graphicsFormat;
                 tDescriptor.depthBufferBits = 24;
-                RenderTexture rttAsset = new RenderTexture(tDescriptor);
-                rttAsset.name = renderTarget.name;
-                rttAsset.Create();
-                renderTargetTexture = rttAsset;
+                RenderTexture renderTexture = new RenderTexture(tDescriptor);
+                renderTexture.name = renderTarget.name;
+                renderTexture.Create();
+                renderTargetTexture = renderTexture;
             }
             renderTarget.texture = renderTargetTexture;
             renderTarget.SetNativeSize();
@@ -534,7 +534,7 @@ namespace Obbetia.Core.LF3D
             Debug.Log("load compensation");
             Texture2D texture2D = TextureLoader.LoadImage(path, 3840, 2160);
             RenderTexture.active = Compensation;
-            Graphics.Blit(texture2D, (RenderTexture)Compensation);
+            Graphics.Blit(texture2D, Compensation);
             Destroy(texture2D);
         }
 
