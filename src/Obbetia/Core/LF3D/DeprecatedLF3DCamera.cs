@@ -176,33 +176,33 @@ namespace Obbetia.Core.LF3D
             // Set before SetupQuilt and the frame loop, which both depend on the view count.
             viewtotal = tileX_num * tileY_num;
 
-            string path,path1;
+            string compPath,compPath156;
             // Whichever correction file exists picks the device type: the first path selects one
             // device, the second another, and with neither the default device is used and no
             // correction texture is configured.
             if (Application.platform == RuntimePlatform.Android)
             {
-                path = "/storage/emulated/0/valroNex/Textures/CpMatrix.png";
-                path1 = "/storage/emulated/0/valroNex/Textures/CpMatrix156.png";
+                compPath = "/storage/emulated/0/valroNex/Textures/CpMatrix.png";
+                compPath156 = "/storage/emulated/0/valroNex/Textures/CpMatrix156.png";
             }
             else
             {
-                path = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix.png");
-                path1 = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
+                compPath = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix.png");
+                compPath156 = Path.Combine(Path.Combine(Application.persistentDataPath, "../../"), "pelvarel/CpMatrix156.png");
             }
 
-            if (File.Exists(path))
+            if (File.Exists(compPath))
             {
-                Debug.Log(path);
+                Debug.Log(compPath);
                 LF3DRender.InitLF3DGraphic(LF3DRender.LF3DDeviceType.kLF3DDevice650C);
-                GetCompensation(path);
+                GetCompensation(compPath);
                 LF3DRender.ConfigComTexture(Compensation);
             }
-            else if (File.Exists(path1))
+            else if (File.Exists(compPath156))
             {
-                Debug.Log(path1);
+                Debug.Log(compPath156);
                 LF3DRender.InitLF3DGraphic(LF3DRender.LF3DDeviceType.kLF3DDevice156C);
-                GetCompensation(path1);
+                GetCompensation(compPath156);
                 LF3DRender.ConfigComTexture(Compensation);
             }
             else
@@ -357,7 +357,7 @@ namespace Obbetia.Core.LF3D
                 stereoCamera.ResetAspect();
                 // The aspect comes from one tile, e.g. 1920 / 1080 = 1.778, and SetupCam uses it
                 // to scale the horizontal projection shift.
-                stereoCamera.aspect = (float)tileX_size / (float)tileY_size;
+                stereoCamera.aspect = (float)tileX_size / tileY_size;
                 // HDR cameras get an HDR descriptor, but the graphicsFormat field then sets the
                 // colour format either way.
                 tileLT = RenderTexture.GetTemporary(new RenderTextureDescriptor(tileX_size, tileY_size, stereoCamera.allowHDR ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default)
@@ -384,32 +384,32 @@ namespace Obbetia.Core.LF3D
         /// an offset of about -3.50, view 1 gets -4 degrees and about +3.50. The vertical offset
         /// uses 5*L_L degrees in the same way.
         /// </summary>
-        private void SetupCam(Camera CamLeft, int view, float LeftEyepositionX, float LeftEyepositionY)
+        private void SetupCam(Camera eye, int view, float eyePositionX, float eyePositionY)
         {
-            CamLeft.ResetWorldToCameraMatrix();
-            CamLeft.ResetProjectionMatrix();
+            eye.ResetWorldToCameraMatrix();
+            eye.ResetProjectionMatrix();
 
             float P_virtual = -1f * 50;
 
-            float J_L = (-1 * LeftEyepositionX / 250);
-            float L_L = (-1 * LeftEyepositionY / 250);
+            float J_L = (-1 * eyePositionX / 250);
+            float L_L = (-1 * eyePositionY / 250);
 
             float thatAngle_L = (float)(LFangle * 0.5 - (float)view / (viewtotal - 1) * LFangle + J_L * 15);
-            float G_L = (float)(L_L * 5);
+            float G_L = L_L * 5;
             float offset_XL = P_virtual * Mathf.Tan(thatAngle_L * Mathf.Deg2Rad);
             float offset_YL = P_virtual * Mathf.Tan(G_L * Mathf.Deg2Rad);
-            Matrix4x4 worldMatrix_CamLeft = CamLeft.worldToCameraMatrix;
+            Matrix4x4 worldMatrix = eye.worldToCameraMatrix;
 
             // The view matrix moves the camera by the offset, and the projection's m02 and m12
             // terms add a lens shift of offset/(size*aspect) and offset/size. Example: offset
             // -3.5, size 9.7, aspect 1.778 raise m02 by about 0.203.
-            worldMatrix_CamLeft.m03 -= offset_XL;
-            worldMatrix_CamLeft.m13 -= offset_YL;
-            CamLeft.worldToCameraMatrix = worldMatrix_CamLeft;
-            Matrix4x4 projMatrix_CamLeft = CamLeft.projectionMatrix;
-            projMatrix_CamLeft.m02 -= offset_XL / (size * CamLeft.aspect);
-            projMatrix_CamLeft.m12 -= offset_YL / size;
-            CamLeft.projectionMatrix = projMatrix_CamLeft;
+            worldMatrix.m03 -= offset_XL;
+            worldMatrix.m13 -= offset_YL;
+            eye.worldToCameraMatrix = worldMatrix;
+            Matrix4x4 projMatrix = eye.projectionMatrix;
+            projMatrix.m02 -= offset_XL / (size * eye.aspect);
+            projMatrix.m12 -= offset_YL / size;
+            eye.projectionMatrix = projMatrix;
         }
 
         /// <summary>
@@ -456,54 +456,54 @@ namespace Obbetia.Core.LF3D
 
             // The plugin takes an integer code for the texture's graphics format; formats not
             // listed get the same code as R8G8B8A8_SRGB.
-            int Config;
+            int format;
             switch (quiltRT.graphicsFormat)
             {
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm:
-                    Config = 28;
+                    format = 28;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SRGB:
-                    Config = 29;
+                    format = 29;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SNorm:
-                    Config = 31;
+                    format = 31;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UInt:
-                    Config = 30;
+                    format = 30;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SInt:
-                    Config = 32;
+                    format = 32;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_UNorm:
-                    Config = 11;
+                    format = 11;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SNorm:
-                    Config = 13;
+                    format = 13;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_UInt:
-                    Config = 12;
+                    format = 12;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SInt:
-                    Config = 14;
+                    format = 14;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_UInt:
-                    Config = 3;
+                    format = 3;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SInt:
-                    Config = 4;
+                    format = 4;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R16G16B16A16_SFloat:
-                    Config = 10;
+                    format = 10;
                     break;
                 case UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SFloat:
-                    Config = 2;
+                    format = 2;
                     break;
                 default:
-                    Config = 29;
+                    format = 29;
                     break;
             }
 
-            LF3DRender.ConfigTexture(quiltRT, Config);
+            LF3DRender.ConfigTexture(quiltRT, format);
         }
 
         /// <summary>
@@ -517,13 +517,13 @@ namespace Obbetia.Core.LF3D
             {
                 if (!renderTargetTexture)
                 {
-                    RenderTexture _rt = new RenderTexture(new RenderTextureDescriptor(Display.displays[displayIndex].systemWidth, Display.displays[displayIndex].systemHeight, RenderTextureFormat.Default)
+                    RenderTexture renderTexture = new RenderTexture(new RenderTextureDescriptor(Display.displays[displayIndex].systemWidth, Display.displays[displayIndex].systemHeight, RenderTextureFormat.Default)
                     {
                         graphicsFormat = graphicsFormat,
                         depthBufferBits = 24
                     });
-                    _rt.Create();
-                    renderTargetTexture = _rt;
+                    renderTexture.Create();
+                    renderTargetTexture = renderTexture;
                 }
                 renderTarget.texture = renderTargetTexture;
 
@@ -537,9 +537,9 @@ namespace Obbetia.Core.LF3D
 
         private void UpdateHDR(Camera camera)
         {
-            bool f = camera.allowHDR;
-            bool t = quiltRT.format == RenderTextureFormat.DefaultHDR;
-            if (f != (!t))
+            bool cameraHDR = camera.allowHDR;
+            bool quiltHDR = quiltRT.format == RenderTextureFormat.DefaultHDR;
+            if (cameraHDR != (!quiltHDR))
             {
                 SetupQuilt();
             }
@@ -562,10 +562,9 @@ namespace Obbetia.Core.LF3D
         #region CopyTexture
         private void CopyToQuiltRT(int view, Texture rt)
         {
-            int dex = viewtotal - view - 1;
+            int index = viewtotal - view - 1;
             int tileX = view % tileX_num;
-            int tileYtotal = tileX_num;
-            int tileY = dex / tileYtotal;
+            int tileY = index / tileX_num;
 
             Rect srcRect = new Rect(tileX * tileX_size, tileY * tileY_size, tileX_size, tileY_size);
 
@@ -589,10 +588,9 @@ namespace Obbetia.Core.LF3D
         /// </summary>
         private void Copy2QuiltRT(int view, Texture rt)
         {
-            int dex = viewtotal - view - 1;
+            int index = viewtotal - view - 1;
             int tileX = view % tileX_num;
-            int tileYtotal = tileX_num;
-            int tileY = dex / tileYtotal;
+            int tileY = index / tileX_num;
 
             // Cell sizes come from the final texture size with integer division, so a scaled-down
             // texture still gets whole cells: 3840 by 540 over 4 by 1 gives 960 by 540 cells.
@@ -623,11 +621,11 @@ namespace Obbetia.Core.LF3D
         private void GetCompensation(string path)
         {
             Debug.Log("load compensation");
-            Texture2D Correct = TextureLoader.LoadImage(path, 3840, 2160);
+            Texture2D correction = TextureLoader.LoadImage(path, 3840, 2160);
 
             RenderTexture.active = Compensation;
-            Graphics.Blit(Correct, Compensation);
-            Destroy(Correct);
+            Graphics.Blit(correction, Compensation);
+            Destroy(correction);
         }
     }
 }
