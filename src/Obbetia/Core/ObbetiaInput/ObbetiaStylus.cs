@@ -26,8 +26,7 @@ namespace Obbetia.Core.ObbetiaInput
             base.Awake();
 
             // The target is created before the plugin's stylus setup is called.
-            ObbetiaTarget target = new ObbetiaTarget();
-            _target = target;
+            _target = new ObbetiaTarget();
 
             ObbetiaSingleton<ObbetiaPlugin>.Instance.InitStylus();
         }
@@ -65,8 +64,7 @@ namespace Obbetia.Core.ObbetiaInput
                 return this.transform.ToPose();
             }
 
-            var pose = this._target.Pose;
-            return pose;
+            return this._target.Pose;
         }
 
         public void SetRedColor(bool isOn)

@@ -26,9 +26,7 @@ namespace Obbetia.Core.ObbetiaInput
         {
             get
             {
-                var obbetiaPose = new ObbetiaPose();
-                obbetiaPose = ObbetiaSingleton<ObbetiaPlugin>.Instance.GetPose();
-                return obbetiaPose.ToPose();
+                return ObbetiaSingleton<ObbetiaPlugin>.Instance.GetPose().ToPose();
             }
         }
 
@@ -36,13 +34,10 @@ namespace Obbetia.Core.ObbetiaInput
         {
             get
             {
-                var point1 = new Vector3();
-                var point2 = new Vector3();
-                var point3 = new Vector3();
                 // The plugin fills all three points through out parameters, and a new
                 // three-element array is returned on every read.
-                ObbetiaSingleton<ObbetiaPlugin>.Instance.GetPoint(out point1, out point2, out point3);
-                return new Vector3[] { point1, point2, point3 };
+                ObbetiaSingleton<ObbetiaPlugin>.Instance.GetPoint(out Vector3 tipPoint, out Vector3 hatPoint, out Vector3 angle);
+                return new Vector3[] { tipPoint, hatPoint, angle };
             }
         }
 
@@ -75,10 +70,7 @@ namespace Obbetia.Core.ObbetiaInput
         {
             get
             {
-                var red = 0.0f;
-                var green = 0.0f;
-                var blue = 0.0f;
-                return new Color(red, green, blue);
+                return new Color(0.0f, 0.0f, 0.0f);
             }
             set
             {

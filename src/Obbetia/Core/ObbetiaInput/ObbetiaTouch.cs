@@ -45,7 +45,7 @@ namespace Obbetia.Core.ObbetiaInput
 
         
         Vector2 touchDelta;
-        public override Vector2 TouchAverageMovement => _twoFingerAverageAverageMovement;
+        public override Vector2 TouchAverageMovement => _twoFingerAverageMovement;
 
         public override Vector2 TwoFingerMovement => betweenFingersMovement;
 
@@ -121,7 +121,7 @@ namespace Obbetia.Core.ObbetiaInput
         /// gesture starts them where its fingers are, so it reports no movement.
         /// </summary>
         Vector2 _finger1LastPosition, _finger2LastPosition;
-        Vector2 _twoFingerAverageAverageMovement = new Vector2();
+        Vector2 _twoFingerAverageMovement = new Vector2();
         Vector2 betweenFingersMovement;
         protected override void Update()
         {
@@ -131,16 +131,14 @@ namespace Obbetia.Core.ObbetiaInput
             {
                 // A single finger clears both two-finger values, so they do not carry over into
                 // one-finger dragging.
-                _twoFingerAverageAverageMovement = Vector2.zero;
+                _twoFingerAverageMovement = Vector2.zero;
                 betweenFingersMovement = Vector2.zero;
 
 
                 var position = GetCurrentPointerPosition(0);
 
-                var computedMovementDelta = position - _lastPosition;
+                touchDelta = position - _lastPosition;
                 _lastPosition = position;
-
-                touchDelta = computedMovementDelta;
             }
             else if (Input.touches.Length == 2)
             {
@@ -157,7 +155,7 @@ namespace Obbetia.Core.ObbetiaInput
                 var finger2Delta = finger2Pos - _finger2LastPosition;
                 // Example: finger 1 moves from (100,100) to (110,100) and finger 2 from (200,100)
                 // to (200,120), giving deltas (10,0) and (0,20) and an average of (5,10).
-                _twoFingerAverageAverageMovement = (finger1Delta + finger2Delta) / 2;
+                _twoFingerAverageMovement = (finger1Delta + finger2Delta) / 2;
 
                 // This is the vector from finger 2 to finger 1 at their current positions, not its
                 // change since the last frame: (110,100) minus (200,120) gives (-90,-20) in the
@@ -170,7 +168,7 @@ namespace Obbetia.Core.ObbetiaInput
             else
             {
                 // With no touches or more than two, both two-finger values are cleared as well.
-                _twoFingerAverageAverageMovement = Vector2.zero;
+                _twoFingerAverageMovement = Vector2.zero;
                 betweenFingersMovement = Vector2.zero;
                 _lastPosition = Vector3.zero;
             }
