@@ -89,7 +89,7 @@ namespace Evvalix
             for (int i = 0; i < 10; i++) //异常情况自动重启最多10次
             {
                 int lastFrameType = -1; //每一帧的类型奇or偶
-                bool lastIsOdd =false;
+                bool lastIsEven =false;
                 while (true)
                 {
                     int ret = PixDeviceTool.PixGetEyeInfo(ref _eyeTrackingInfo);
@@ -97,7 +97,7 @@ namespace Evvalix
                     // samples and the parity of FrameCNT differs as well. For example, codes 1
                     // then 2 with FrameCNT 200 then 201 pass, while FrameCNT 200 then 202 ends the
                     // attempt as a failure.
-                    bool isOdd = _eyeTrackingInfo.FrameCNT % 2 == 0;
+                    bool isEven = _eyeTrackingInfo.FrameCNT % 2 == 0;
 
                     if (lastFrameType != -1) //第一帧
                     {
@@ -109,7 +109,7 @@ namespace Evvalix
 
                         if (ret != lastFrameType) //偶、奇交替
                         {
-                            if (isOdd ^ lastIsOdd) //第二个条件，设备帧的帧数， bug pix修复后调试发现到200左右时，返回值默认为200导致两帧的poc一样的，改进为200后，初始化时为奇数，刚好生成两套不一样的poc
+                            if (isEven ^ lastIsEven) //第二个条件，设备帧的帧数， bug pix修复后调试发现到200左右时，返回值默认为200导致两帧的poc一样的，改进为200后，初始化时为奇数，刚好生成两套不一样的poc
                             {
                                 isStartDevSuccess = true;
                                 break;
@@ -118,7 +118,7 @@ namespace Evvalix
                         }
                     }
 
-                    lastIsOdd = isOdd;
+                    lastIsEven = isEven;
                     lastFrameType = ret;
 
                     yield return new WaitForEndOfFrame();
