@@ -33,22 +33,22 @@ namespace Obbetia.Core.LF3D
                 return;
             }
             var facePos = trackerManager.FacePosition();
-            var foucs = foucsLenth;
+            var focus = foucsLenth;
             if (target != null)
             {
-                foucs = Vector3.Distance(root.position, target.position);
+                focus = Vector3.Distance(root.position, target.position);
             }
             //单位度，偏移角度
-            float yawAngle = (float)(Mathf.Atan2(facePos.x, facePos.z) / Mathf.PI * 180f);
-            float pitchAngle = (float)(Mathf.Atan2(facePos.y, facePos.z) / Mathf.PI * 180f) - verticalAngleOffset;
+            float yawAngle = Mathf.Atan2(facePos.x, facePos.z) / Mathf.PI * 180f;
+            float pitchAngle = Mathf.Atan2(facePos.y, facePos.z) / Mathf.PI * 180f - verticalAngleOffset;
 
             //偏移范围
             float setYawAngle = Mathf.Clamp(yawAngle, -MaxHorizontalAngle, MaxHorizontalAngle);
             float setPitchAngle = Mathf.Clamp(pitchAngle, -MaxVerticalAngle, MaxVerticalAngle);
 
             //偏移位置
-            float setX = Mathf.Tan(Mathf.Deg2Rad * setYawAngle) * foucs;
-            float setY = -Mathf.Tan(Mathf.Deg2Rad * setPitchAngle) * foucs;
+            float setX = Mathf.Tan(Mathf.Deg2Rad * setYawAngle) * focus;
+            float setY = -Mathf.Tan(Mathf.Deg2Rad * setPitchAngle) * focus;
             Follow(setX, setY);
         }
 
