@@ -91,15 +91,15 @@ namespace Obbetia.Core.LF3D
 
         public Vector2 ViewerCurrentPosition()
         {
-            Vector2 _output = new Vector2(0, 0);
+            Vector2 output = new Vector2(0, 0);
             if (faceTracking != null)
             {
                 // x is the face's horizontal angle in degrees from atan2 of x and z, with x's sign, so
                 // left and right differ; x equal to z gives 45. y carries the raw depth.
-                _output.x = Mathf.Atan2(faceTracking.facePos.x, faceTracking.facePos.z) / Mathf.PI * 180;
-                _output.y = faceTracking.facePos.z;
+                output.x = Mathf.Atan2(faceTracking.facePos.x, faceTracking.facePos.z) / Mathf.PI * 180;
+                output.y = faceTracking.facePos.z;
             }
-            return _output;
+            return output;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Obbetia.Core.Utility
     public static class SharedMemoryHelper
     {
         // 保持与C++相同的共享内存布局
-        private static string memeryNameSDK = "SharedMemoryWithSdk";
+        private static string memoryNameSDK = "SharedMemoryWithSdk";
 
         private static string mutexNameSDK = "MutexWithSdkKey";
         private static string memoryName;
