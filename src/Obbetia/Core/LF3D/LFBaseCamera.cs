@@ -136,8 +136,8 @@ public class LFBaseCamera : Obbetia.Core.StereoCore.ObbetiaCamera
         //并且闪烁摄像机聚焦在聚焦平面上。。
         double offsetPixel = (cameraDis / virtualPixelOffset) * (nearClipPlaneWidth / 2);
         //f利用该像素点的差异和摄像机的宽度和宽高比，即可得到两个摄像机近截面的左右上下值
-        double left = isLeftCamera == true ? -nearClipPlaneWidth / 2 + offsetPixel : -nearClipPlaneWidth / 2;
-        double right = isLeftCamera == true ? nearClipPlaneWidth / 2 : nearClipPlaneWidth / 2 - offsetPixel;
+        double left = isLeftCamera ? -nearClipPlaneWidth / 2 + offsetPixel : -nearClipPlaneWidth / 2;
+        double right = isLeftCamera ? nearClipPlaneWidth / 2 : nearClipPlaneWidth / 2 - offsetPixel;
 
         float halfHeight = (float)((nearClipPlaneWidth - offsetPixel) / stereoCamera.aspect / 2.0f);
         double top = halfHeight;
